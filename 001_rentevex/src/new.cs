@@ -1,0 +1,9 @@
+using System.Xml.Serialization;
+
+namespace rentevex
+{
+	[System.Serializable]
+	[System.Xml.Serialization.XmlRootAttribute(Namespace="", IsNullable=false)]
+	public class @new {
+	}
+}

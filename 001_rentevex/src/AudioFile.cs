@@ -114,13 +114,13 @@ public class AudioFile
         InflaterInputStream OurInputStream =
             new InflaterInputStream(new MemoryStream(bytInput));
 
-        byte[] bytDcData = new byte[OurInputStream.Length];
+        MemoryStream bytDcData = new MemoryStream();
 
         try
         {
-            OurInputStream.Read(bytDcData, 0, (int)OurInputStream.Length);
+            OurInputStream.CopyTo(bytDcData);
             OurInputStream.Close();
-            return bytDcData;
+            return bytDcData.ToArray();
         }
         catch (Exception e1)
         {

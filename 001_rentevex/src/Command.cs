@@ -2077,7 +2077,7 @@ namespace rentevex
 							if( control.xhelper != null )
 							{
 								XPluginSDK.XLEventArgs xevent = new XLEventArgs();
-								xevent.eventEnum = XPluginSDK.XLEventEnum.formOpened;
+								xevent.eventEnum = XPluginSDK.XLEventEnum.overlayAdded;
 								xevent.eventData = screen;
 								control.xhelper.OnXLEvent( xevent );
 							}
@@ -2190,7 +2190,7 @@ namespace rentevex
 							if( control.xhelper != null )
 							{
 								XPluginSDK.XLEventArgs xevent = new XLEventArgs();
-								xevent.eventEnum = XPluginSDK.XLEventEnum.formOpened;
+								xevent.eventEnum = XPluginSDK.XLEventEnum.overlayAdded;
 								xevent.eventData = gotoscreen;
 								control.xhelper.OnXLEvent( xevent );
 							}
@@ -2286,7 +2286,7 @@ namespace rentevex
 							if( control.xhelper != null )
 							{
 								XPluginSDK.XLEventArgs xevent = new XLEventArgs();
-								xevent.eventEnum = XPluginSDK.XLEventEnum.formOpened;
+								xevent.eventEnum = XPluginSDK.XLEventEnum.overlayAdded;
 								xevent.eventData = gotoscreen;
 								control.xhelper.OnXLEvent( xevent );
 							}

@@ -580,7 +580,7 @@ namespace rentevex
 			if(xhelper!=null)
 			{
 				XPluginSDK.XLEventArgs e = new XPluginSDK.XLEventArgs();
-				e.eventEnum = XPluginSDK.XLEventEnum.ScreenChange;
+				e.eventEnum = XPluginSDK.XLEventEnum.newscreen;
 				e.eventData = name;
 				xhelper.OnXLEvent(e);
 			}
@@ -2078,7 +2078,7 @@ namespace rentevex
 				if(xhelper!=null)
 				{
 					XPluginSDK.XLEventArgs e = new XPluginSDK.XLEventArgs();
-					e.eventEnum = XPluginSDK.XLEventEnum.OverlayExit;
+					e.eventEnum = XPluginSDK.XLEventEnum.overlayRemoved;
 					e.eventData  = g.formName;
 					xhelper.OnXLEvent(e);
 				}

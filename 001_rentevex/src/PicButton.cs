@@ -916,7 +916,7 @@ namespace rentevex
                                                                     try
                                                                     {
                                                                         if (File.Exists(parameterpath))
-                                                                            pic = c.ImageFromFile(parameterpath);
+                                                                            pic = (Bitmap)c.ImageFromFile(parameterpath);
                                                                     }
                                                                     catch (Exception e)
                                                                     {
@@ -926,7 +926,7 @@ namespace rentevex
                                                                         try
                                                                         {
                                                                             if (File.Exists(settingspath))
-                                                                                pic = c.ImageFromFile(settingspath);
+                                                                                pic = (Bitmap)c.ImageFromFile(settingspath);
                                                                         }
                                                                         catch (Exception e)
                                                                         {
@@ -999,7 +999,6 @@ namespace rentevex
                                         }
                         }
                     }
-                }
                 else if (shift)
             {
                 if (type == "category")
@@ -1035,6 +1034,7 @@ namespace rentevex
                         
                 }
             }            
+                }
             Monitor.Exit(c.DrawImageKey);
         }
 		public Image GetUp()

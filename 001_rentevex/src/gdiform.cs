@@ -1,6 +1,5 @@
 namespace rentevex
 {
-	using Lobby;
 	using System;
 	using System.Collections;
 	using System.ComponentModel;

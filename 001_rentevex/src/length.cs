@@ -12,4 +12,11 @@ namespace rentevex
 	    [System.Xml.Serialization.XmlTextAttribute()]
 	    public string Value;
 	}
+
+	[System.Serializable]
+	public enum lengthUnits {
+	    seconds,
+	    minutes,
+	    hours,
+	}
 }

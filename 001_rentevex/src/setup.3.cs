@@ -13,7 +13,6 @@ using System.Threading;
 using Microsoft.Win32;
 
 
-using rentevex.Properties;
 
 using XPluginSDK;
 

@@ -14,4 +14,12 @@ namespace rentevex
 	    [XmlIgnoreAttribute()]
 	    public bool typeSpecified;
 	}
+
+	[System.Serializable]
+	public enum subtitlesType {
+	    teletext,
+	    onscreen,
+	    [System.Xml.Serialization.XmlEnumAttribute("deaf-signed")]
+	    deafsigned,
+	}
 }

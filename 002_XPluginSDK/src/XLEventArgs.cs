@@ -9,7 +9,8 @@ namespace XPluginSDK
 	{
 		newscreen,
 		overlayAdded,
-		overlayRemoved
+		overlayRemoved,
+		Command
 	}
 
 	public class XLEventArgs : EventArgs

@@ -7,7 +7,6 @@ using System.Drawing;
 using System.Runtime.CompilerServices;
 using System.Resources;
 using System.Security.Cryptography;
-using WhiteglareAddonFramework;
 using System.Xml.Serialization;
 using System.Text.RegularExpressions;
 using System.Threading;

@@ -202,6 +202,7 @@ namespace XWeather
         public void SetHelper(XPluginHelper helper)
         {
             this.helper = helper;
+            helper.XLEvent += new XLPluginEventHandler(helper_XLEvent);
             // Refreshing runs on its own thread so SetHelper returns at once. That thread loops
             // forever.
             Thread t = new Thread(new ThreadStart(Update));

@@ -616,6 +616,12 @@ namespace rentevex
 			// The text box is pushed down 4 px and shortened by 4 px, so its bottom edge stays
 			// where it was. For example, bounds of Y=2, Height=20 become Y=6, Height=16.
 			recf = new Rectangle(recf.X, recf.Y+4, recf.Width, recf.Height-4);
+			e.Graphics.FillRectangle(backBrush, e.Bounds);
+			sf.Alignment = StringAlignment.Center;
+			e.Graphics.DrawString(tabName, tabFont, foreBrush, recf, sf);
+			sf.Dispose();
+			backBrush.Dispose();
+			foreBrush.Dispose();
 		}
 	}
 }

@@ -153,8 +153,8 @@ namespace IconHelper
                 flags = flags;
             }
 
-            Shell32.SHFILEINFO shellFileInfo = new Shell32.SHFILEINFO();
-            Shell32.SHGetFileInfo(null, (uint)(int)(Shell32.FILE_ATTRIBUTE_DIRECTORY), ref shellFileInfo, (uint)(int)Marshal.SizeOf(shellFileInfo), (uint)(int)flags);
+            rentevex.Win32API.SHFILEINFO shellFileInfo = new rentevex.Win32API.SHFILEINFO();
+            rentevex.Win32API.SHGetFileInfo(null, rentevex.Win32API.FILE_ATTRIBUTE_DIRECTORY, out shellFileInfo, Marshal.SizeOf(shellFileInfo), (int)flags);
 
             // The clone owns its own handle, so the shell handle can be destroyed right after.
             System.Drawing.Icon icon = (System.Drawing.Icon)System.Drawing.Icon.FromHandle(shellFileInfo.hIcon).Clone();  // Get a copy that doesn't use the original handle.

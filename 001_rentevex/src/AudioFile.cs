@@ -286,8 +286,8 @@ public class AudioFile
     public void readWMATags()
     {
         Shell32.Shell shell = new Shell32.Shell();
-        string shortname = location.Substring(location.LastIndexOf(@"\") + 1);
-        string outer = location.Substring(0, location.LastIndexOf(@"\"));
+        string shortname = location.Substring(location.LastIndexOfAny(new char[]{'/','\\'}) + 1);
+        string outer = location.Substring(0, location.LastIndexOfAny(new char[]{'/','\\'}));
         Folder folder = shell.NameSpace(outer);
         FolderItem folderitem = folder.ParseName(shortname);
         if (folderitem != null)
@@ -742,21 +742,21 @@ public class AudioFile
             int di = filename.LastIndexOf(".");
             string ttt = filename.Substring(0, di);
             string tpath = location;
-            int dx = tpath.LastIndexOf(@"\");
+            int dx = tpath.LastIndexOfAny(new char[]{'/','\\'});
             string tpath2 = tpath.Substring(0, dx);
-            int iy = tpath2.LastIndexOf(@"\");
+            int iy = tpath2.LastIndexOfAny(new char[]{'/','\\'});
             string albumNameZZ = tpath2.Substring(iy + 1);
             string artistZZ = "";
             string genreZZ = "";
             if (iy != -1)
             {
                 tpath2 = tpath.Substring(0, iy);
-                iy = tpath2.LastIndexOf(@"\");
+                iy = tpath2.LastIndexOfAny(new char[]{'/','\\'});
                 if (iy != -1)
                 {
                     artistZZ = tpath2.Substring(iy + 1);
                     tpath2 = tpath.Substring(0, iy);
-                    iy = tpath2.LastIndexOf(@"\");
+                    iy = tpath2.LastIndexOfAny(new char[]{'/','\\'});
                     if (iy != -1)
                         genreZZ = tpath2.Substring(iy + 1);
                 }

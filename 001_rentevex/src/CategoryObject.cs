@@ -876,7 +876,7 @@ namespace rentevex
 			string filename = file;
 			if (!File.Exists(filename))
 			{
-				filename = Control.GetCurrentDirectory() +"\\databases\\"+file;
+				filename = Control.GetCurrentDirectory() +"/databases/"+file;
 			}
 			// A database element with a url replaces the whole root. It becomes either the fetched
 			// feed, or a placeholder that holds the URL in display when feeds are not loaded.
@@ -1079,8 +1079,8 @@ namespace rentevex
 			bool newroot = false;
 			if (!File.Exists(filename))
 			{
-				if (filename.IndexOf(@"\")==-1)
-					filename = Control.GetCurrentDirectory() +"\\databases\\" + filename;
+				if (filename.IndexOfAny(new char[]{'/','\\'})==-1)
+					filename = Control.GetCurrentDirectory() +"/databases/" + filename;
 				newroot=true;
 				if (dbfile=="")
 					newroot=false;
@@ -1395,12 +1395,12 @@ namespace rentevex
 		
 		/// <summary>
 		/// PNG paths and paths already in the cache folder are returned unchanged. Other paths map
-		/// to cache\category\&lt;hash&gt;, and the hash includes the file's write time so an edited
+		/// to cache/category/&lt;hash&gt;, and the hash includes the file's write time so an edited
 		/// image gets a fresh cache entry.
 		/// </summary>
 		private string GetCacheFileLocation(string path)
 		{
-			string cache_path = Control.GetCurrentDirectory()+"\\cache\\";
+			string cache_path = Control.GetCurrentDirectory()+"/cache/";
 			string filename = path;
 			if (path.EndsWith("png"))
 			{
@@ -1416,7 +1416,7 @@ namespace rentevex
 					DateTime writetime = File.GetLastWriteTime(path);
 					hashcodeo = hashcodeo + writetime.GetHashCode();
 				}
-				filename = Control.GetCurrentDirectory()+"\\cache\\category\\";
+				filename = Control.GetCurrentDirectory()+"/cache/category/";
 				filename = filename +hashcodeo;
 			}
 			return filename;
@@ -1856,21 +1856,21 @@ namespace rentevex
 			{
 				FileInfo fi = new FileInfo(parameter);
 				string fixedFile = fi.DirectoryName.ToUpper();
-				if (fixedFile.EndsWith("\\VIDEO_TS"))
-					fixedFile = fixedFile.Replace("\\VIDEO_TS","");
-				newhomepath = fixedFile +"\\stills\\";
+				if (fixedFile.EndsWith("/VIDEO_TS") || fixedFile.EndsWith("\\VIDEO_TS"))
+					fixedFile = fixedFile.Replace("/VIDEO_TS","").Replace("\\VIDEO_TS","");
+				newhomepath = fixedFile +"/stills/";
 			}
 			else if (Directory.Exists(parameter))
 			{
 				DirectoryInfo dit = new DirectoryInfo(parameter);
-				newhomepath = dit.FullName+"\\stills\\";
+				newhomepath = dit.FullName+"/stills/";
 				if (dit.FullName.ToUpper().EndsWith("VIDEO_TS"))
-					newhomepath = dit.FullName.ToUpper().Replace("VIDEO_TS","")+"stills\\";
+					newhomepath = dit.FullName.ToUpper().Replace("VIDEO_TS","")+"stills/";
 			}
 			else if (offline==true)
 			{
 				// Offline movies use the first folder under offline whose name matches display.
-				string offlineroot = Control.GetCurrentDirectory()+"\\offline\\";
+				string offlineroot = Control.GetCurrentDirectory()+"/offline/";
 				if (Directory.Exists(offlineroot))
 				{
 					DirectoryInfo diofflineroot = new DirectoryInfo(offlineroot);
@@ -1880,7 +1880,7 @@ namespace rentevex
 						DirectoryInfo offlinedir = offlineimgpaths[r];
 						if (DatabaseImport.IsMatch(offlinedir.Name, display))
 						{
-							newhomepath = offlinedir.FullName+"\\stills\\";
+							newhomepath = offlinedir.FullName+"/stills/";
 							break;
 						}
 					}
@@ -2641,7 +2641,7 @@ namespace rentevex
 		}
 
 		/// <summary>
-		/// Always ends with a backslash. Returns an empty string when parameter is neither an
+		/// Always ends with a separator. Returns an empty string when parameter is neither an
 		/// existing file nor a VIDEO_TS folder.
 		/// </summary>
 		public string GetRootPath()
@@ -2655,23 +2655,23 @@ namespace rentevex
 			{
 				DirectoryInfo di = new DirectoryInfo(setfile);
 				rootpath = di.Parent.FullName;
-				if (!rootpath.EndsWith("\\"))
-					rootpath = rootpath + "\\";
+				if (!rootpath.EndsWith("/"))
+					rootpath = rootpath + "/";
 			}
 			else if(File.Exists(setfile) && setfile.ToUpper().EndsWith(".ISO"))
 			{
 				FileInfo fi = new FileInfo(setfile);
 				rootpath = fi.DirectoryName;
-				if (!rootpath.EndsWith("\\"))
-					rootpath = rootpath + "\\";
+				if (!rootpath.EndsWith("/"))
+					rootpath = rootpath + "/";
 			}
 			else if(File.Exists(setfile))
 			{
 				FileInfo fi = new FileInfo(setfile);
 				rootpath="";
 				rootpath = fi.DirectoryName;
-				if (!rootpath.EndsWith("\\"))
-					rootpath = rootpath + "\\";
+				if (!rootpath.EndsWith("/"))
+					rootpath = rootpath + "/";
 			}
 			return rootpath;
 		}
@@ -2735,9 +2735,9 @@ namespace rentevex
 			for(int t=0; t < playlist.Count;t++)
 			{
 				string movie = (string)playlist[t];
-				if (movie.ToUpper().EndsWith(@"\VIDEO_TS.IFO"))
+				if (movie.ToUpper().EndsWith("/VIDEO_TS.IFO") || movie.ToUpper().EndsWith(@"\VIDEO_TS.IFO"))
 				{
-					movie = movie.ToUpper().Replace(@"\VIDEO_TS.IFO","");
+					movie = movie.ToUpper().Replace("/VIDEO_TS.IFO","").Replace(@"\VIDEO_TS.IFO","");
 					// %1%, %2%, and so on are replaced by the folder of the matching 1-based
 					// playlist entry. This happens only for entries that end in \VIDEO_TS.IFO.
 					args = args.Replace("%"+(t+1)+"%", movie);

@@ -187,7 +187,7 @@ public class TvChannel :XPluginSDK.Channel
 	public void getIcon(string url)
 	{
 		
-		string filePath = Control.GetCurrentDirectory() + "\\offline\\xmltv\\";
+		string filePath = Control.GetCurrentDirectory() + "/offline/xmltv/";
 		int hashcode = url.GetHashCode();
 		string datFile = filePath+hashcode;
 

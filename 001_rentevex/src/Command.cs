@@ -1270,7 +1270,7 @@ namespace rentevex
 							// "C:\m\old.m3u" with input "new" becomes "C:\m\new.m3u".
 							string newfilename = newname + f.Extension;
 							string oldname = f.Name.Replace(f.Extension,"");
-							string newparameter = f.DirectoryName + @"\" + newfilename;
+							string newparameter = f.DirectoryName + "/" + newfilename;
 							// The rename is skipped if the target already exists.
 							if( !File.Exists( newparameter ) )
 							{

@@ -55,7 +55,7 @@ namespace rentevex
 						byte[] data = new byte[s.Length];
 						BinaryReader br = new BinaryReader(s);
 						br.Read(data, 0, data.Length);
-						FileStream fs = new FileStream(GetCurrentDirectory()+"\\xupdate.exe", FileMode.Create);
+						FileStream fs = new FileStream(GetCurrentDirectory()+"/xupdate.exe", FileMode.Create);
 						BinaryWriter bw = new BinaryWriter(fs);
 						bw.Write(data, 0, data.Length);
 						bw.Flush();
@@ -88,7 +88,7 @@ namespace rentevex
 
 			languages.SetCurrent(languages.GetLanguage(xlobbyobj.language));
 			string currentProgram = GetCurrentDirectory();
-			skinDir = currentProgram+ "\\skins\\"+xlobbyobj.skinName+"\\";
+			skinDir = currentProgram+ "/skins/"+xlobbyobj.skinName+"/";
 
 
 			SetScreenSize();
@@ -547,7 +547,7 @@ namespace rentevex
 					{
 						string uniqueid = xlobbyobj.uniqueid;
 						string username = xlobbyobj.username;
-						string coverFile = GetCurrentDirectory()+"\\cache\\"+uniqueid+".jpg";
+						string coverFile = GetCurrentDirectory()+"/cache/"+uniqueid+".jpg";
 						Rectangle coverRect = new Rectangle(0,0,160,160);
 						if(lastcoverartup == co.coverArtFile)
 							Website.UpdateNowPlaying(uniqueid,password,artist,album,track,username);
@@ -684,7 +684,7 @@ namespace rentevex
 				playlistdb.dbname = "m3uplaylists";
 				AddDatabase(playlistdb);
 			}
-			string dir = GetCurrentDirectory()+"\\playlists\\";
+			string dir = GetCurrentDirectory()+"/playlists/";
 			if(Directory.Exists(dir))
 			{
 				string[] files = Directory.GetFiles(dir);
@@ -858,7 +858,7 @@ namespace rentevex
 		{
 			xhelper = new XHelper(this);
 			plugins = new Plugins();
-			string dir = GetCurrentDirectory()+"\\plugins\\";
+			string dir = GetCurrentDirectory()+"/plugins/";
 			if(Directory.Exists(dir))
 			{
 				DirectoryInfo di = new DirectoryInfo(dir);
@@ -1137,20 +1137,20 @@ namespace rentevex
 			{
 				xlobbyobj.skinName = "default";
 				xlobbyobj.ToXML(this);
-				skinDir = GetCurrentDirectory()+"\\skins\\"+xlobbyobj.skinName+"\\";
+				skinDir = GetCurrentDirectory()+"/skins/"+xlobbyobj.skinName+"/";
 			}
 			spiders = new Spiders(this);
 			importTemplates = new ImportTemplates();
-			string cacheDir = GetCurrentDirectory()+"\\cache\\";
+			string cacheDir = GetCurrentDirectory()+"/cache/";
 			if(!Directory.Exists(cacheDir))
 				Directory.CreateDirectory(cacheDir);
-			cacheDir = GetCurrentDirectory()+"\\cache\\category\\";
+			cacheDir = GetCurrentDirectory()+"/cache/category/";
 			if(!Directory.Exists(cacheDir))
 				Directory.CreateDirectory(cacheDir);
 			SetStatus("Resources");
 			resources.LoadResources();
 			resources.SetTheme(xlobbyobj.skintheme);
-			string xmltvDir = GetCurrentDirectory()+"\\xmltv";
+			string xmltvDir = GetCurrentDirectory()+"/xmltv";
 			if(Directory.Exists(xmltvDir))
 			{
 				DirectoryInfo di = new DirectoryInfo(xmltvDir);
@@ -1285,7 +1285,7 @@ namespace rentevex
 		public void StartNewQuatevio()
 		{
 			PreExitQuatevio();
-			string exe = GetCurrentDirectory()+"\\rentevex.exe";
+			string exe = GetCurrentDirectory()+"/rentevex.exe";
 			string args = "";
 			Process.Start(exe,args);
 			Process.GetCurrentProcess().Kill();
@@ -1789,10 +1789,10 @@ namespace rentevex
 		public void RefreshChannelListing(ChannelListing listing)
 		{
 			ChannelListing found=null;
-			string dir = GetCurrentDirectory()+"\\xmltv";
+			string dir = GetCurrentDirectory()+"/xmltv";
 
-			string filename = dir+"\\"+listing.name+".xml";
-			string filenameBinary = dir+"\\"+listing.name+".dat";
+			string filename = dir+"/"+listing.name+".xml";
+			string filenameBinary = dir+"/"+listing.name+".dat";
 			if(File.Exists(filename))
 			{
 				DateTime writedate2 = System.IO.File.GetLastWriteTime(filename);
@@ -1844,7 +1844,7 @@ namespace rentevex
             if (filename.StartsWith("skin://"))
             {
                 pathname = filename.Replace("skin://", "");
-                pathname = pathname.Replace("/", "\\");
+                pathname = pathname.Replace("\\", "/");
                 filename = this.skinDir + pathname;
             }
             else
@@ -1853,11 +1853,11 @@ namespace rentevex
                 if (colon != -1)
                 {
                     string path = filename.Substring(0, colon);
-                    string locDLL = GetCurrentDirectory() + "\\" + path + "\\";
+                    string locDLL = GetCurrentDirectory() + "/" + path + "/";
                     if (System.IO.Directory.Exists(locDLL))
                     {
                         pathname = filename.Replace(path + "://", "");
-                        pathname = pathname.Replace("/", "\\");
+                        pathname = pathname.Replace("\\", "/");
                         filename = locDLL + pathname;
                     }
                 }
@@ -3002,7 +3002,7 @@ namespace rentevex
 			ArrayList al = new ArrayList();
 			string appPath = GetCurrentDirectory();
 			string appFile = appPath+"rentevex.exe";
-			string relPath = "\\databases\\";
+			string relPath = "/databases/";
 			DirectoryInfo di = new DirectoryInfo(appPath+relPath);
 			FileInfo[] fis = di.GetFiles();
 			for(int i=0;i<fis.Length;i++)
@@ -3012,7 +3012,7 @@ namespace rentevex
 				if(fd!=null)
 					al.Add(fd);
 			}
-			relPath = "\\playlists\\";
+			relPath = "/playlists/";
 			di = new DirectoryInfo(appPath+relPath);
 			fis = di.GetFiles();
 			for(int i=0;i<fis.Length;i++)
@@ -3349,8 +3349,8 @@ namespace rentevex
 
 			ArrayList all = new ArrayList();
 
-			if(!profilerRoot.EndsWith("\\"))
-				profilerRoot+="\\";
+			if(!profilerRoot.EndsWith("/"))
+				profilerRoot+="/";
 			string collection = xmlfile;
 			if (File.Exists(collection))
 			{
@@ -3380,12 +3380,12 @@ namespace rentevex
 								if(id!="")
 									co.SetSetting("id",id);
 
-								string defaultImageLocation = profilerRoot+"IMAGES\\"+id+"f.jpg";
+								string defaultImageLocation = profilerRoot+"IMAGES/"+id+"f.jpg";
 								if(co.coverArtFile=="")
 									co.coverArtFile = defaultImageLocation;
 
 								// check if there are any files
-								string offLocation = GetCurrentDirectory()+"\\offline\\"+id+"\\";
+								string offLocation = GetCurrentDirectory()+"/offline/"+id+"/";
 								if(Directory.Exists(offLocation))
 								{
 									DirectoryInfo dirinfo = new DirectoryInfo(offLocation);
@@ -3857,7 +3857,7 @@ namespace rentevex
 				string cu = co.dbfile;
 				if(!File.Exists(cu))
 				{
-					cu = GetCurrentDirectory()+"\\databases\\"+cu;
+					cu = GetCurrentDirectory()+"/databases/"+cu;
 				}
 				if(File.Exists(cu))
 				{
@@ -3908,7 +3908,7 @@ namespace rentevex
 			string cu = co.dbfile;
 			if(!File.Exists(cu))
 			{
-				cu = GetCurrentDirectory()+"\\databases\\"+cu;
+				cu = GetCurrentDirectory()+"/databases/"+cu;
 			}
 			if(File.Exists(cu))
 			{
@@ -4212,7 +4212,7 @@ namespace rentevex
 		}
 		public void DeletePictureCache()
 		{
-			DirectoryInfo di = new DirectoryInfo(GetCurrentDirectory()+"\\cache");
+			DirectoryInfo di = new DirectoryInfo(GetCurrentDirectory()+"/cache");
 			FileInfo[] fis = di.GetFiles();
 			for(int i=0; i<fis.Length;i++)
 			{
@@ -4233,7 +4233,7 @@ namespace rentevex
 			{
 				setupDialog.Invoke(new MethodInvoker(setupDialog.LoadDatabases));
 			}
-			string skinLocation = GetCurrentDirectory()+"\\databases\\"+db.dbfile;
+			string skinLocation = GetCurrentDirectory()+"/databases/"+db.dbfile;
 			if(File.Exists(db.dbfile))
 				File.Delete(db.dbfile);
 			else if(File.Exists(skinLocation))
@@ -4247,7 +4247,7 @@ namespace rentevex
 			for(int i=0; i<al.Count;i++)
 			{
 				string db = (string)al[i];
-				if(File.Exists(db)||File.Exists(GetCurrentDirectory()+"\\databases\\"+db))
+				if(File.Exists(db)||File.Exists(GetCurrentDirectory()+"/databases/"+db))
 				{
 					FileInfo fi = new FileInfo(db);
 					string name = fi.Name.Replace(fi.Extension,"");
@@ -4261,8 +4261,8 @@ namespace rentevex
 			}
 			// check skin dat
 			string par = GetCurrentDirectory();
-			LoadDatabasesFrom(skinDir+"databases\\");
-			par+="\\databases\\";
+			LoadDatabasesFrom(skinDir+"databases/");
+			par+="/databases/";
 			LoadDatabasesFrom(par);
 		}
 		private void LoadDatabasesFrom(string dir)
@@ -4759,7 +4759,7 @@ namespace rentevex
 			bool b = e.IsTerminating;
 			Exception x = (Exception)e.ExceptionObject;
 			MessageBox.Show("Unhandled Exception - ERRORLOG.TXT CREATED");
-			FileStream b1 = File.Open(GetCurrentDirectory()+"\\errorlog.txt",FileMode.Create);
+			FileStream b1 = File.Open(GetCurrentDirectory()+"/errorlog.txt",FileMode.Create);
 			b1.Close();
 			StreamWriter t = new StreamWriter("errorlog.txt");
 			t.WriteLine("Unhandled Exception");
@@ -4772,7 +4772,7 @@ namespace rentevex
 		{
 			Exception x = e.Exception;
 			MessageBox.Show("Thread Exception - ERRORLOG.TXT CREATED");
-			FileStream b1 = File.Open(GetCurrentDirectory()+"\\errorlog.txt",FileMode.Create);
+			FileStream b1 = File.Open(GetCurrentDirectory()+"/errorlog.txt",FileMode.Create);
 			b1.Close();
 			StreamWriter t = new StreamWriter("errorlog.txt");
 			t.WriteLine("Unhandled Thread Exception");
@@ -4790,7 +4790,7 @@ namespace rentevex
 		{
 			bool quit=false;
 			string currentDirectory = GetCurrentDirectory();
-			string exceptionL = currentDirectory+"\\rentevex.exe.config";
+			string exceptionL = currentDirectory+"/rentevex.exe.config";
 			if(!File.Exists(exceptionL))
 			{
 				FileStream b1 = File.Open(exceptionL,FileMode.Create);
@@ -4806,7 +4806,7 @@ namespace rentevex
 				t.Close();
 
 				System.Threading.Thread.Sleep(500);
-				Process.Start(currentDirectory+"\\rentevex.exe");
+				Process.Start(currentDirectory+"/rentevex.exe");
 				quit=true;
 			}
 			return quit;

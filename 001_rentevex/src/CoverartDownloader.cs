@@ -83,32 +83,32 @@ namespace rentevex
             string urlT = co.GetRootPath();
             // For DVD folders the stills go next to the VIDEO_TS folder rather than inside it; the
             // path is upper-cased first so the match ignores case.
-            urlT = urlT.ToUpper().Replace("VIDEO_TS\\", "");
+            urlT = urlT.ToUpper().Replace("VIDEO_TS/", "");
             ArrayList v = getAnchorSrc(s2);
             if (v.Count>0)
             {
-                string pic = urlT + "stills\\";
-                string p2 = Control.GetCurrentDirectory()+"\\offline\\"+Control.FixNameSave(co.display) + "\\";
+                string pic = urlT + "stills/";
+                string p2 = Control.GetCurrentDirectory()+"/offline/"+Control.FixNameSave(co.display) + "/";
                 string rootCoverarts;
                 if (co.offline)
                 {
-                    rootCoverarts = Control.GetCurrentDirectory() + "\\offline\\" + Control.FixNameSave(co.display) + "\\";
+                    rootCoverarts = Control.GetCurrentDirectory() + "/offline/" + Control.FixNameSave(co.display) + "/";
                     if (!Directory.Exists(rootCoverarts))
                         Directory.CreateDirectory(rootCoverarts);
                     // Offline titles always use the per-title offline folder, which is created
                     // before the stills folder below it.
-                    pic = p2 + "\\stills\\";
+                    pic = p2 + "/stills/";
                 }
                 else
                 {
-                    rootCoverarts = Control.GetCurrentDirectory() + "\\offline\\" + Control.FixNameSave(co.display) + "\\";
+                    rootCoverarts = Control.GetCurrentDirectory() + "/offline/" + Control.FixNameSave(co.display) + "/";
                     // An empty root path gives no media folder to write into, so the offline
                     // folder is used instead.
                     if (urlT == "")
                     {
                         if (!Directory.Exists(rootCoverarts))
                             Directory.CreateDirectory(rootCoverarts);
-                        pic = rootCoverarts + "stills\\";
+                        pic = rootCoverarts + "stills/";
                     }
                 }
                 // An empty stills folder is removed so the download below runs again; a folder

@@ -102,7 +102,7 @@ public class DatabaseImport
 	public void Import(Control control)
 	{
 		// Creating the file empties any debug log left from a previous import.
-		FileStream fs = File.Open(Control.GetCurrentDirectory() + "\\debug.txt",FileMode.Create);
+		FileStream fs = File.Open(Control.GetCurrentDirectory() + "/debug.txt",FileMode.Create);
 		fs.Close();
 
 		for(int i=0;i<paths.Count;i++)
@@ -297,7 +297,7 @@ public class DatabaseImport
 	public static void CreateCollage(Control control, CategoryObject db)
 	{
 
-		string collagePath = control.skinDir+"buttons\\collage-" + db.dbname + ".png";
+		string collagePath = control.skinDir+"buttons/collage-" + db.dbname + ".png";
 
 		{
 			ArrayList coList = new ArrayList();
@@ -504,7 +504,7 @@ public class DatabaseImport
 			}
 			else if(co.offline == true)
 			{
-				string path = Control.GetCurrentDirectory()+"\\offline\\";
+				string path = Control.GetCurrentDirectory()+"/offline/";
 				if(Directory.Exists(path))
 				{
 					DirectoryInfo di = new DirectoryInfo(path);
@@ -627,7 +627,7 @@ public class DatabaseImport
 			if(tempCO.categoryObjects.Count != 0)
 			{
 				FixMultiPictureCovers(tempCO.categoryObjects,control);
-				if(tempCO.coverArtFile == "" || tempCO.coverArtFile.IndexOf(@"\cache\") != -1)
+				if(tempCO.coverArtFile == "" || tempCO.coverArtFile.IndexOf("/cache/") != -1)
 					tempCO.coverArtFile = Setup.CreateCategoryCachePicture(tempCO,control,false);
 			}
 		}
@@ -768,7 +768,7 @@ public class DatabaseImport
 		return parent;
 	}
 	/// <summary>
-	/// The path is made relative by removing each configured root and given a leading backslash
+	/// The path is made relative by removing each configured root and given a leading slash
 	/// before the masks run.
 	/// </summary>
 	void SetMetaInfo(CategoryObject co)
@@ -776,16 +776,16 @@ public class DatabaseImport
 		string s = co.parameter;
 		if(Directory.Exists(s) == true )
 		{
-			if(s.EndsWith("\\") == false)
-				s += "\\";
+			if(s.EndsWith("/") == false)
+				s += "/";
 		}
 		for(int j=0;j<paths.Count;j++)
 		{
 			string tempPath = (string)paths[j];
 			s = s.Replace(tempPath,"");
 		}
-		if(s.StartsWith("\\") == false)
-			s = "\\" + s;
+		if(s.StartsWith("/") == false)
+			s = "/" + s;
 
 		ArrayList regularMasks = importTemplate.GetMasks();
 		for(int j=0;j<regularMasks.Count;j++)
@@ -828,16 +828,16 @@ public class DatabaseImport
 		string s = file.FullName;
 		if(Directory.Exists(s) == true )
 		{
-			if(s.EndsWith("\\") == false)
-				s += "\\";
+			if(s.EndsWith("/") == false)
+				s += "/";
 		}
 		for(int j=0;j<paths.Count;j++)
 		{
 			string tempPath = (string)paths[j];
 			s = s.Replace(tempPath,"");
 		}
-		if(s.StartsWith("\\") == false)
-			s = "\\" + s;
+		if(s.StartsWith("/") == false)
+			s = "/" + s;
 		ArrayList regularMasks = importTemplate.GetIgnoreMasks();
 		for(int j=0;j<regularMasks.Count;j++)
 		{
@@ -880,8 +880,8 @@ public class DatabaseImport
 	{
 		string f = picture.parameter;
 		
-		string filename = f.Substring(f.LastIndexOf("\\")+1);
-		string directory = f.Substring(0,f.LastIndexOf("\\"));
+		string filename = f.Substring(f.LastIndexOfAny(new char[]{'/','\\'})+1);
+		string directory = f.Substring(0,f.LastIndexOfAny(new char[]{'/','\\'}));
 		
 		Shell32.Shell sh = new Shell32.ShellClass();
 		Folder fo = sh.NameSpace(directory);

@@ -1050,7 +1050,7 @@ namespace rentevex
             Image img = new Bitmap(1, 1);
             string name = url;
             int hash = name.GetHashCode();
-            string path = Control.GetCurrentDirectory() + @"\offline\xmltv\" + hash;
+            string path = Control.GetCurrentDirectory() + "/offline/xmltv/" + hash;
 
 
             if (File.Exists(path))

@@ -95,7 +95,7 @@ namespace rentevex
 		public EventGroups(Control control)
 		{
 			string cd = Control.GetCurrentDirectory();
-			eventdir = cd + "\\eventgroups\\";
+			eventdir = cd + "/eventgroups/";
 
 			ArrayList all = new ArrayList();
 
@@ -113,7 +113,7 @@ namespace rentevex
 					}
 				}
 			}
-			string skind = control.skinDir + @"eventgroups\";
+			string skind = control.skinDir + "eventgroups/";
 			// "SKIN" is not an existing file, so the constructor sets the name to "SKIN" and
 			// leaves the directory empty; the directory is set just below.
 			EventGroup skin = new EventGroup("SKIN", this);
@@ -364,7 +364,7 @@ namespace rentevex
 			name = newname;
 			// This only checks that no file exists at the new name. The file on disk is renamed on
 			// the next SaveToXml.
-			path = this.directory + "\\" + newname + ".xml";
+			path = this.directory + "/" + newname + ".xml";
 			if(!File.Exists(path))
 			{
 				return true;
@@ -380,7 +380,7 @@ namespace rentevex
 		public void ChangeDirectory(string dir)
 		{
 			this.directory = dir;
-			// No separator is added here, so dir must end with a backslash. The group is saved
+			// No separator is added here, so dir must end with a separator. The group is saved
 			// right away to the new location.
 			path = this.directory + this.name + ".xml";
 			SaveToXml();

@@ -177,7 +177,7 @@ namespace rentevex
 			string f = "types.xml";
 			// Reading uses a relative name while writing uses GetCurrentDirectory; both refer to
 			// the same file only when that is the working directory.
-			XmlWriter textWriter = XmlWriter.Create(Control.GetCurrentDirectory()+"\\" + f,xws);
+			XmlWriter textWriter = XmlWriter.Create(Control.GetCurrentDirectory()+"/" + f,xws);
 			textWriter.WriteStartDocument();
 			textWriter.WriteStartElement("filetypes");
 			for(int x=0;x<fileTypes.Count;x++)

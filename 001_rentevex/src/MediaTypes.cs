@@ -31,7 +31,7 @@ namespace rentevex
 		{
 			string FILENAME = "mediatypes.xml";
 
-			FileStream fs = System.IO.File.Open(Control.GetCurrentDirectory() + "\\"+FILENAME,System.IO.FileMode.Create);
+			FileStream fs = System.IO.File.Open(Control.GetCurrentDirectory() + "/"+FILENAME,System.IO.FileMode.Create);
 			StreamWriter sw = new StreamWriter(fs,System.Text.Encoding.UTF8);
 
 			sw.WriteLine("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");

@@ -273,7 +273,7 @@ namespace rentevex
             if (savenew)
             {
                 string fname = "playlist";
-                string pdir = Control.GetCurrentDirectory() + "\\playlists\\";
+                string pdir = Control.GetCurrentDirectory() + "/playlists/";
                 // Numbering starts at 1 and counts up to the first free name. For example, if
                 // playlist1.m3u and playlist2.m3u exist, the file becomes playlist3.m3u.
                 string sname = pdir + fname + "1.m3u";

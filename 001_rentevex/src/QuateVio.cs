@@ -64,7 +64,7 @@ namespace rentevex
 			}
 			else if (section=="plugins")
 			{
-				todir = currentDirectory + "\\plugins";
+				todir = currentDirectory + "/plugins";
 			}
 			else if (section=="skins")
 			{
@@ -86,7 +86,7 @@ namespace rentevex
 			else
 			{
 				string path = GetSectionDirectory(section);
-				string filename = path + "\\" + file;
+				string filename = path + "/" + file;
 				if (System.IO.File.Exists(filename))
 				{
 					FileInfo fi = new FileInfo(filename);
@@ -485,7 +485,7 @@ namespace rentevex
 		{
 			string filename = "quatevio.xml";
 			//Write main settings to disk
-			System.IO.FileStream stream = System.IO.File.Open(Control.GetCurrentDirectory() + @"\" + filename, System.IO.FileMode.Create);
+			System.IO.FileStream stream = System.IO.File.Open(Control.GetCurrentDirectory() + "/" + filename, System.IO.FileMode.Create);
 			System.IO.StreamWriter writer = new System.IO.StreamWriter(stream,Encoding.UTF8);
 				
 			writer.WriteLine("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
@@ -797,7 +797,7 @@ namespace rentevex
 		public ImportTemplates()
 		{
 			string currentDirectory = Control.GetCurrentDirectory();
-			templatedir = currentDirectory + "\\databases\\templates\\";
+			templatedir = currentDirectory + "/databases/templates/";
 			if (System.IO.Directory.Exists(templatedir))
 			{
 				System.IO.DirectoryInfo di = new System.IO.DirectoryInfo(templatedir);
@@ -987,7 +987,7 @@ namespace rentevex
 			if (System.IO.File.Exists(filexml))
 			{
 				System.IO.FileInfo fi = new System.IO.FileInfo(filexml);
-				template = new ImportTemplate(fi.DirectoryName + "\\");
+				template = new ImportTemplate(fi.DirectoryName + "/");
 				template.path=filexml;
 				// realpath records the file as loaded, so a later rename moves this file.
 				template.realpath=filexml;

@@ -726,7 +726,7 @@ namespace rentevex
 				filename = filename + picORalbum.categoryObjects.Count;
 			}
 			int hashcode = filename.GetHashCode();
-			string ret = Control.GetCurrentDirectory()+"\\cache\\"+hashcode;
+			string ret = Control.GetCurrentDirectory()+"/cache/"+hashcode;
 			return ret;
 		}
 
@@ -970,7 +970,7 @@ namespace rentevex
 				if (rssdb != null)
 				{
 					control.AddDatabase(rssdb);
-					rssdb.dbfile = Control.GetCurrentDirectory() + "\\databases\\"+rssdb.dbname+".xml";
+					rssdb.dbfile = Control.GetCurrentDirectory() + "/databases/"+rssdb.dbname+".xml";
 					rssdb.SaveRootToXML();
 					refreshPanel();
 					label69.Text="RSS database created";

@@ -287,7 +287,7 @@ namespace rentevex
 					c.dbname = name;
 					c.paths = new ArrayList();
 					control.AddDatabase(c);
-					c.dbfile = Control.GetCurrentDirectory() + "\\databases\\" + c.dbname + ".xml";	
+					c.dbfile = Control.GetCurrentDirectory() + "/databases/" + c.dbname + ".xml";	
 					c.SaveRootToXML();
 					refreshPanel();
 					label69.Text = "Database created";
@@ -783,7 +783,7 @@ namespace rentevex
 				Uri uri = new Uri(download.DownloadUrl);
 				download.xupdate=xu;
 				string dirpath = Control.GetCurrentDirectory();
-				dirpath+="\\downloads";
+				dirpath+="/downloads";
 				
 				if(!System.IO.Directory.Exists(dirpath))
 				{
@@ -797,7 +797,7 @@ namespace rentevex
 				if(System.IO.Directory.Exists(dirpath))
 				{
 					string filename = uri.Segments[uri.Segments.Length-1];
-					string filepath = dirpath + "\\" + filename;
+					string filepath = dirpath + "/" + filename;
 					if(System.IO.File.Exists(filepath))
 					{
 						System.IO.File.Delete(filepath);
@@ -869,7 +869,7 @@ namespace rentevex
 		
 			if(filepath.ToUpper().EndsWith("ZIP"))
 			{
-				string directoryPath = Control.GetCurrentDirectory()+ "\\downloads\\";
+				string directoryPath = Control.GetCurrentDirectory()+ "/downloads/";
 				UnzipFileTo(filepath,directoryPath);
 				System.IO.FileInfo fi = new System.IO.FileInfo(filepath);
 				string movefilepath = directoryPath + fi.Name.Replace(fi.Extension,".move");
@@ -890,7 +890,7 @@ namespace rentevex
 		{	
 			ICSharpCode.SharpZipLib.Zip.ZipInputStream s = new ICSharpCode.SharpZipLib.Zip.ZipInputStream(System.IO.File.OpenRead(filename));
 			System.IO.FileInfo fi = new System.IO.FileInfo(filename);
-			dir = dir+ fi.Name.Replace(fi.Extension,"") + "\\";
+			dir = dir+ fi.Name.Replace(fi.Extension,"") + "/";
 			if(!System.IO.Directory.Exists(dir))
 				System.IO.Directory.CreateDirectory(dir);
 			else
@@ -908,7 +908,7 @@ namespace rentevex
 					directoryname = System.IO.Path.GetDirectoryName(theEntry.Name);
 					filetime=theEntry.DateTime;		
 					if(directoryname!="")
-						directoryname = dir+directoryname+"\\";
+						directoryname = dir+directoryname+"/";
 					else
 						directoryname=dir;
 					string fullDir = System.IO.Path.GetFullPath(directoryname);
@@ -965,7 +965,7 @@ namespace rentevex
 
 		private void button82_Click(object sender, System.EventArgs e)
 		{
-			string command_line = Control.GetCurrentDirectory() + "\\xupdate.exe";
+			string command_line = Control.GetCurrentDirectory() + "/xupdate.exe";
 			if(System.IO.File.Exists(command_line))
 			{
 				string arg = "UPDATE";

@@ -315,7 +315,7 @@ namespace rentevex
 					string[] skinImg = received.Split(':');
 					string skin = skinImg[0];
 					string img = skinImg[1];
-					string filename = Control.GetCurrentDirectory() + "\\pocketpc\\skins\\"+skin+"\\"+img;
+					string filename = Control.GetCurrentDirectory() + "/pocketpc/skins/"+skin+"/"+img;
 					System.Console.WriteLine(filename);
 					FileStream read = null;
 					if(File.Exists(filename))

@@ -45,7 +45,7 @@ namespace rentevex
 		{
 			if (this.click!="")
 			{
-				this.realclick=control.skinDir+"sounds\\"+click;
+				this.realclick=control.skinDir+"sounds/"+click;
 				Thread click_sound=new Thread(new System.Threading.ThreadStart(playClickSoundThread));
 				click_sound.Start();
 			}
@@ -54,7 +54,7 @@ namespace rentevex
 		{
 			if (this.enter!="")
 			{
-				this.realenter=control.skinDir+"sounds\\"+enter;
+				this.realenter=control.skinDir+"sounds/"+enter;
 				Thread click_sound=new Thread(new System.Threading.ThreadStart(playEnterSoundThread));
 				
 				click_sound.Start();

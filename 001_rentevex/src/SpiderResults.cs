@@ -96,22 +96,22 @@ namespace rentevex
 				string workDir, fixPath;
 				if(co.offline)
 				{
-					workDir = Control.GetCurrentDirectory() + "\\offline\\";
+					workDir = Control.GetCurrentDirectory() + "/offline/";
 
 					fixPath = Control.FixNameSave(co.display);
 
-					workDir += fixPath + "\\";
+					workDir += fixPath + "/";
 
 					if(!Directory.Exists(workDir))
 						Directory.CreateDirectory(workDir);
 				}
 				else
 				{
-					workDir = Control.GetCurrentDirectory() + "\\offline\\";
+					workDir = Control.GetCurrentDirectory() + "/offline/";
 
 					fixPath = Control.FixNameSave(co.display);
 
-					workDir += fixPath + "\\";
+					workDir += fixPath + "/";
 
 					if(saveTo.ToUpper().IndexOf(workDir.ToUpper()) != -1)
 					{

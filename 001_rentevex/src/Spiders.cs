@@ -178,7 +178,7 @@ namespace rentevex
 		{
 			spiders.Clear();
 
-			string bdir = Control.GetCurrentDirectory() + "\\spiders";
+			string bdir = Control.GetCurrentDirectory() + "/spiders";
 			if(Directory.Exists(bdir))
 			{	
 				DirectoryInfo info = new DirectoryInfo(bdir);

@@ -228,7 +228,7 @@ namespace rentevex
 		{
 
 			string filestr="trailerfilters.xml";
-			FileStream fs=File.Open(Control.GetCurrentDirectory()+"\\"+filestr,FileMode.Create);
+			FileStream fs=File.Open(Control.GetCurrentDirectory()+"/"+filestr,FileMode.Create);
 			StreamWriter sw=new StreamWriter(fs,Encoding.UTF8);
 			sw.WriteLine("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
 			sw.WriteLine("<trailerFilters filter=\""+filter+"\">");

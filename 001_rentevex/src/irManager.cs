@@ -36,9 +36,9 @@ namespace rentevex
 			control = c;
 
 			string currentDir = Control.GetCurrentDirectory();
-			// Every *.xml file in ir\codes under the current directory becomes one device, in
+			// Every *.xml file in ir/codes under the current directory becomes one device, in
 			// directory listing order.
-			codedir = currentDir + @"\ir\codes" + @"\";
+			codedir = currentDir + "/ir/codes" + "/";
 			if(Directory.Exists(codedir))
 			{
 				string[] files = Directory.GetFiles(codedir);

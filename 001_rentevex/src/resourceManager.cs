@@ -69,7 +69,7 @@ namespace rentevex
 		{
 			// skinDir is expected to end with a path separator, since "resources" is appended
 			// directly.
-			string dir = control.skinDir + "resources" + @"\";
+			string dir = control.skinDir + "resources" + "/";
 
 			if(!Directory.Exists(dir))
 			{
@@ -377,7 +377,7 @@ namespace rentevex
 		{
 			// Values are written without XML escaping, so a name containing '<' or '&' produces a
 			// file LoadColors cannot read back.
-			string xmlFile = control.skinDir + "resources" + @"\" + "colors.xml";
+			string xmlFile = control.skinDir + "resources" + "/" + "colors.xml";
 			FileStream fs = File.Open(xmlFile, FileMode.Create);
 			StreamWriter textWriter = new StreamWriter(fs, Encoding.UTF8);
 			textWriter.WriteLine("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
@@ -400,7 +400,7 @@ namespace rentevex
 
 		public void SoundsToXml()
 		{
-			string xmlFile = control.skinDir + "resources" + @"\" + "sounds.xml";
+			string xmlFile = control.skinDir + "resources" + "/" + "sounds.xml";
 			FileStream fs = File.Open(xmlFile, FileMode.Create);
 			StreamWriter textWriter = new StreamWriter(fs, Encoding.UTF8);
 			textWriter.WriteLine("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
@@ -430,7 +430,7 @@ namespace rentevex
 		/// </summary>
 		public void FontsToXml()
 		{
-			string xmlFile = control.skinDir + "resources" + @"\" + "fonts.xml";
+			string xmlFile = control.skinDir + "resources" + "/" + "fonts.xml";
 			System.Xml.XmlWriterSettings settings = new System.Xml.XmlWriterSettings();
 			settings.Indent = true;
 			settings.IndentChars = ("  ");
@@ -481,7 +481,7 @@ namespace rentevex
 		//load in colors
 		public void LoadColors()
 		{
-			string xmlFile = control.skinDir + "resources" + @"\" + "colors.xml";
+			string xmlFile = control.skinDir + "resources" + "/" + "colors.xml";
 			if(File.Exists(xmlFile))
 			{
 				XmlTextReader textReader = new XmlTextReader(xmlFile);
@@ -519,7 +519,7 @@ namespace rentevex
 		//load in sounds
 		public void LoadSounds()
 		{
-			string xmlFile = control.skinDir + "resources" + @"\" + "sounds.xml";
+			string xmlFile = control.skinDir + "resources" + "/" + "sounds.xml";
 			if(File.Exists(xmlFile))
 			{
 				XmlTextReader textReader = new XmlTextReader(xmlFile);
@@ -559,7 +559,7 @@ namespace rentevex
 		//load in custom fonts
 		public void LoadFonts()
 		{
-			string xmlFile = control.skinDir + "resources" + @"\" + "fonts.xml";
+			string xmlFile = control.skinDir + "resources" + "/" + "fonts.xml";
 			if(File.Exists(xmlFile))
 			{
 				XmlTextReader textReader = new XmlTextReader(xmlFile);

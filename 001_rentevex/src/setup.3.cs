@@ -689,9 +689,9 @@ namespace rentevex
 										otdn = (EventGroup)tdn.Tag;
 
 										// Nested groups take the dropped-on root group's directory
-										// plus a trailing backslash. This differs from the SKIN
+										// plus a trailing separator. This differs from the SKIN
 										// case, which passes the directory unchanged.
-										evgroup.ChangeDirectory(otdn.directory + "\\");
+										evgroup.ChangeDirectory(otdn.directory + "/");
 
 										control.eventGroups.eventGroups.Add(evgroup);
 										otdn.eventGroups.Remove(evgroup);

@@ -178,7 +178,7 @@ namespace XWeather
 				if(this.image != null)
 					this.image.Dispose();
 				
-				string filename = weather.directory + @"images\" + imagecode + ".png";
+				string filename = weather.directory + "images/" + imagecode + ".png";
 				if(File.Exists(filename))
 				{
 					this.image = Image.FromFile(filename);

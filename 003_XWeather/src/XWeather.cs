@@ -29,9 +29,9 @@ namespace XWeather
 
         public Weather()
         {
-            // The path is relative to the process's current directory. The trailing backslash is
+            // The path is relative to the process's current directory. The trailing separator is
             // needed because file names are appended directly.
-            directory = System.IO.Directory.GetCurrentDirectory() + "\\plugins\\xweather\\";
+            directory = System.IO.Directory.GetCurrentDirectory() + "/plugins/xweather/";
             LoadWeatherForecastsFromXML();
         }
 
@@ -563,7 +563,7 @@ namespace XWeather
                     image.Dispose();
 
                 // Image files are named after imagecode under images\ in the plugin directory.
-                string file = weather.directory + "images\\" + imagecode + ".png";
+                string file = weather.directory + "images/" + imagecode + ".png";
 
                 if (File.Exists(file))
                 {

@@ -1855,17 +1855,17 @@ namespace rentevex
 			if (File.Exists(parameter))
 			{
 				FileInfo fi = new FileInfo(parameter);
-				string fixedFile = fi.DirectoryName.ToUpper();
-				if (fixedFile.EndsWith("/VIDEO_TS") || fixedFile.EndsWith("\\VIDEO_TS"))
-					fixedFile = fixedFile.Replace("/VIDEO_TS","").Replace("\\VIDEO_TS","");
+				string fixedFile = fi.DirectoryName;
+				if (fi.Directory.Name.ToUpper() == "VIDEO_TS")
+					fixedFile = fi.Directory.Parent.FullName;
 				newhomepath = fixedFile +"/stills/";
 			}
 			else if (Directory.Exists(parameter))
 			{
 				DirectoryInfo dit = new DirectoryInfo(parameter);
 				newhomepath = dit.FullName+"/stills/";
-				if (dit.FullName.ToUpper().EndsWith("VIDEO_TS"))
-					newhomepath = dit.FullName.ToUpper().Replace("VIDEO_TS","")+"stills/";
+				if (dit.Name.ToUpper() == "VIDEO_TS")
+					newhomepath = dit.Parent.FullName+"/stills/";
 			}
 			else if (offline==true)
 			{

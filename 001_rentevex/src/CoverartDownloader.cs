@@ -81,9 +81,9 @@ namespace rentevex
             System.Console.WriteLine(url);
             string s2 = getSubSection(page, "<table cellpadding=\"10\">", "</table>");
             string urlT = co.GetRootPath();
-            // For DVD folders the stills go next to the VIDEO_TS folder rather than inside it; the
-            // path is upper-cased first so the match ignores case.
-            urlT = urlT.ToUpper().Replace("VIDEO_TS/", "");
+            // For DVD folders the stills go next to the VIDEO_TS folder rather than inside it.
+            if (urlT.ToUpper().EndsWith("VIDEO_TS/"))
+                urlT = urlT.Substring(0, urlT.Length - "VIDEO_TS/".Length);
             ArrayList v = getAnchorSrc(s2);
             if (v.Count>0)
             {

@@ -914,9 +914,9 @@ public class DatabaseImport
 		{
 		}
 		string s="";
-		// Folders are kept as they are, while for files the containing folder name is upper-cased.
+		// For files the containing folder is used.
 		if(Directory.Exists(file.FullName)==false)
-			s = file.DirectoryName.ToUpper();
+			s = file.DirectoryName;
 		else 
 			s = file.FullName;
 		if(importmovies)
@@ -938,7 +938,7 @@ public class DatabaseImport
 			CategoryObject parent = null;
 			DirectoryInfo di = null;
 			if(file.DirectoryName != null)
-				di = new DirectoryInfo(file.DirectoryName.ToUpper().Replace("VIDEO_TS",""));
+				di = new DirectoryInfo(file.DirectoryName.Replace("VIDEO_TS",""));
 			else
 				di = new DirectoryInfo(file.FullName);
 			if(IsAPath(di.FullName))
@@ -1260,10 +1260,10 @@ public class DatabaseImport
 			if(File.Exists(path))
 			{
 				FileInfo fi = new FileInfo(path);
-				string parent = fi.DirectoryName.ToUpper();
-				if(parent.EndsWith("VIDEO_TS"))
+				string parent = fi.DirectoryName;
+				if(parent.ToUpper().EndsWith("VIDEO_TS"))
 				{
-					parent = parent.Replace("VIDEO_TS","");
+					parent = parent.Substring(0,parent.Length-"VIDEO_TS".Length);
 					if(Directory.Exists(parent))
 						found = GetCoverArt(parent);
 				}

@@ -966,7 +966,7 @@ namespace rentevex
 			string rsstitle = this.textBox14.Text.Trim();
 			if (link != "" && rsstitle != "")
 			{
-				CategoryObject rssdb = CategoryObject.RootFromRSS(rsstitle, link);
+				CategoryObject rssdb = CategoryObject.RootFromRSS(link, rsstitle);
 				if (rssdb != null)
 				{
 					control.AddDatabase(rssdb);

@@ -194,7 +194,7 @@ namespace rentevex
 				if(url.StartsWith("/"))
 				{
 					Uri uri = new Uri(pageurl);
-					retUrl = "http://" + uri.Host + url;
+					retUrl = "http://" + uri.Authority + url;
 				}
 				else if(url.StartsWith("http://"))
 					retUrl = url;

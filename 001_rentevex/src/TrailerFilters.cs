@@ -95,7 +95,6 @@ namespace rentevex
 				{
 					CategoryObject b=(CategoryObject)allfiles[i];
 					string et=b.parameter;
-					et=et.ToUpper();
 					bool canplay=false;
 					if (filteringvalue==""){
 						canplay=true;
@@ -126,7 +125,7 @@ namespace rentevex
 						bool add_it=false;
 						for (int j=0;j<exts.Length;j++)
 						{
-							if (et.EndsWith(exts[j].ToUpper()))
+							if (et.ToUpper().EndsWith(exts[j].ToUpper()))
 							{
 								add_it=true;
 								break;

@@ -39,13 +39,14 @@ namespace Tests
 
 		/// <param name="prepare">changes the program folder before the start (settings, data files)</param>
 		/// <param name="webRoot">when given, the web stand-in serves this folder and the program reaches it as its proxy</param>
-		public ProgramRun(Action<string> prepare = null, string webRoot = null)
+		/// <param name="launcher">when given, a program that is handed "mono rentevex.exe" to run (e.g. on a host of its own)</param>
+		public ProgramRun(Action<string> prepare = null, string webRoot = null, string launcher = null)
 		{
 			dir = Path.Combine(Path.GetTempPath(), "rentevex-test-" + Guid.NewGuid().ToString("N"));
 			CopyFolder(BuildDir, dir);
 			if (prepare != null)
 				prepare(dir);
-			ProcessStartInfo info = new ProcessStartInfo("mono", "rentevex.exe");
+			ProcessStartInfo info = launcher == null ? new ProcessStartInfo("mono", "rentevex.exe") : new ProcessStartInfo(launcher, "mono rentevex.exe");
 			info.WorkingDirectory = dir;
 			info.UseShellExecute = false;
 			info.RedirectStandardOutput = true;
@@ -166,6 +167,18 @@ namespace Tests
 			XTestFakeKeyEvent(Display, code, false, 0);
 			XFlush(Display);
 			Thread.Sleep(1500);
+		}
+
+		/// <summary>Presses a key while a modifier (Control_L, Shift_L ...) is held down.</summary>
+		public void Key(string modifier, string keysym)
+		{
+			uint code = XKeysymToKeycode(Display, XStringToKeysym(modifier));
+			XTestFakeKeyEvent(Display, code, true, 0);
+			XFlush(Display);
+			Key(keysym);
+			XTestFakeKeyEvent(Display, code, false, 0);
+			XFlush(Display);
+			Thread.Sleep(300);
 		}
 
 		public void Dispose()

@@ -162,6 +162,8 @@ namespace rentevex {
         }
 
         private void GdiScreenForm_MouseDown(object sender, MouseEventArgs e) {
+            // A click gives the screen the keys again (Windows activates the clicked window; Mono without a window manager does not).
+            if (!textBox1.Focused) textBox1.Focus();
             control.currentForm.MouseClicked(new object(), e);
         }
 

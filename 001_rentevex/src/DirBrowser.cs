@@ -8,7 +8,8 @@ namespace rentevex
     /// </summary>
     public class DirBrowser : FolderNameEditor
     {
-        FolderBrowser fb = new FolderBrowser();
+        // Mono does not implement FolderNameEditor.FolderBrowser; FolderBrowserDialog is the same dialog.
+        System.Windows.Forms.FolderBrowserDialog fb = new System.Windows.Forms.FolderBrowserDialog();
         private string _description = "Choose Directory";
 
 
@@ -31,12 +32,12 @@ namespace rentevex
         public System.Windows.Forms.DialogResult ShowDialog()
         {
             fb.Description = _description;
-            fb.StartLocation = FolderBrowserFolder.Desktop;
+            fb.RootFolder = System.Environment.SpecialFolder.Desktop;
             // Only an OK result stores the chosen folder; any other result resets ReturnPath to
             // empty, so a cancelled dialog never leaves an earlier path behind.
             System.Windows.Forms.DialogResult result = fb.ShowDialog();
             if (result == System.Windows.Forms.DialogResult.OK) 
-                _returnPath = fb.DirectoryPath;
+                _returnPath = fb.SelectedPath;
             else _returnPath = string.Empty;
             return result;
         }

@@ -9,7 +9,8 @@ namespace rentevex
 
 	/// <summary>
 	/// Downloads DownloadUrl on its own thread (Download is the ThreadStart), reports progress,
-	/// writes the data to filename and then calls CompleteCallback. Stop ends a running download.
+	/// writes the data to filename and then calls CompleteCallback; a failed download calls it
+	/// with no data and an empty file path. Stop ends a running download.
 	/// </summary>
 	public class DownloadThread
 	{
@@ -29,6 +30,7 @@ namespace rentevex
 			info.ProgressCallback = ProgressCallback;
 			MemoryStream data = new MemoryStream();
 			WebResponse response = null;
+			bool failed = false;
 			try
 			{
 				info.Request = (HttpWebRequest)WebRequest.Create(info.httpSite);
@@ -48,8 +50,7 @@ namespace rentevex
 			catch(Exception)
 			{
 				// Stop aborts the request, which ends a blocked read with an exception.
-				if(!stopped)
-					throw;
+				failed = !stopped;
 			}
 			finally
 			{
@@ -59,6 +60,12 @@ namespace rentevex
 			}
 			if(stopped)
 				return;
+			if(failed)
+			{
+				if(CompleteCallback != null)
+					CompleteCallback(null, info.httpSite, "", xupdate);
+				return;
+			}
 			byte[] bytes = data.ToArray();
 			if(filename != null && filename != "")
 			{

@@ -630,6 +630,8 @@ namespace rentevex
 			CategoryObject co=control.GetDatabase((string)listBox6.SelectedItem);
 			control.RefreshDB(co);
 			refreshPanel();
+			// Only an import enables the close button itself; a reload or an unchanged database does not.
+			importStatus.EnableClose();
 		}
 
 		private void radioButton3_CheckedChanged(object sender, System.EventArgs e)

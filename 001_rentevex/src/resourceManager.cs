@@ -103,8 +103,9 @@ namespace rentevex
 		{
 			if(themes.IndexOf(theme) != -1)//index is not -1 if theme exists
 			{
-				if(this.theme != theme) control.xlobbyobj.ToXML(control);
+				bool changed = this.theme != theme;
 				this.theme = theme;
+				if(changed) control.xlobbyobj.ToXML(control);
 				if(control.currentForm != null)control.currentForm.Invalidate();//so fonts update
 			}
 		}

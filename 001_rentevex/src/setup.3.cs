@@ -268,6 +268,8 @@ namespace rentevex
 					dbi.Import(control);
 				}
 			}
+			// With no template there is no import to enable the close button.
+			importStatus.EnableClose();
 		}
 
 		private void listBox5_SelectedIndexChanged(object sender, EventArgs e)

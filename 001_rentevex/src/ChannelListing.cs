@@ -197,8 +197,11 @@ public class TvChannel :XPluginSDK.Channel
 			{
 				
 				WebClient webClient = new WebClient();	
-				Image webIcon = Image.FromStream(webClient.OpenRead(url));
+				Image webIcon = Image.FromStream(new MemoryStream(webClient.DownloadData(url)));
 				icon = webIcon;
+
+				if (!Directory.Exists(filePath))
+					Directory.CreateDirectory(filePath);
 
 				FileStream writerFileStream = File.Create(datFile);
 				BinaryFormatter binarySerializer = new BinaryFormatter();
@@ -379,9 +382,10 @@ public class TvProgram:XPluginSDK.Program
 
 			System.TimeSpan span = new TimeSpan(hours,minutes,0 );
 			if (neg)
-				datetime.Subtract(span);
+				datetime = datetime.Add(span);
 			else
-				datetime.Add(span);
+				datetime = datetime.Subtract(span);
+			datetime = DateTime.SpecifyKind(datetime, DateTimeKind.Utc).ToLocalTime();
 		}
 			
 		return datetime;

@@ -740,7 +740,7 @@ namespace rentevex
 				}
 				if(filename!="")
 				{
-					if(line.StartsWith("Title"))
+					if(line!=null && line.StartsWith("Title"))
 					{
 						index = line.IndexOf("=");
 						title = line.Substring(index+1);
@@ -766,7 +766,9 @@ namespace rentevex
 							tracks.Add(track);
 					}
 				}
-				line = sr.ReadLine();
+				// An entry's File and Title lines are already read: line holds the next entry's.
+				if(filename=="")
+					line = sr.ReadLine();
 			}
 			sr.Close();
 			playlist.display = file.Name.Replace(file.Extension,"");
@@ -2102,12 +2104,14 @@ namespace rentevex
 
 		public void EjectDrive(string driveletter)
 		{
+			// a drive is named by its letter on Windows ("D:") and by its mount point here ("/media/cdrom")
+			string mountpoint = driveletter;
 			driveletter = driveletter.ToUpper();
 			if(!driveletter.EndsWith(":"))
 				driveletter += ":";
 			Shell32.Shell shell = new Shell32.ShellClass();
 
-			Shell32.Folder3 folder3 = (Shell32.Folder3)shell.NameSpace("c:\\");
+			Shell32.Folder3 folder3 = (Shell32.Folder3)shell.NameSpace("/");
 
 			//Now get the COM property for the ParentFolder - this is the "Local Computer" folder object
 
@@ -2122,7 +2126,7 @@ namespace rentevex
 
 			foreach (Shell32.FolderItem2 folderitem2 in folderitems3)
 			{
-				if(folderitem2.Name.IndexOf(driveletter)>0)
+				if(folderitem2.Name.IndexOf(driveletter)>0 || folderitem2.Path == mountpoint)
 				{
 					folderitem2.InvokeVerb("E&ject");
 				}
@@ -2536,7 +2540,7 @@ namespace rentevex
 
 		public void TriggerNoThread(string command)
 		{
-			TriggerGroups(command,eventGroups.eventGroups);
+			TriggerGroups(ConvertToAliasCommand(command),eventGroups.eventGroups);
 		}
 
 

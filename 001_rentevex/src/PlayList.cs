@@ -435,6 +435,9 @@ namespace rentevex
                 }
                 else
                 {
+                    // Moving another item can shift the track playing, so position follows it.
+                    if (this.playing != null)
+                        position = this.playlist.IndexOf(this.playing);
                     if (!shuffle && !albumshuffle)
                     {
                         CategoryObject fake = GetNextAudioFile();
@@ -482,6 +485,9 @@ namespace rentevex
                 }
                 else
                 {
+                    // Moving another item can shift the track playing, so position follows it.
+                    if (this.playing != null)
+                        position = this.playlist.IndexOf(this.playing);
                     if (!shuffle && !albumshuffle)
                     {
                         CategoryObject fake = GetNextAudioFile();

@@ -186,6 +186,8 @@ namespace rentevex
 				}
 				else
 				{
+					socketSendBytes(new byte[0],sock);
+					return;
 				}
 				int bufflen = (int)read.Length;
 				byte[] buff = new byte[bufflen];
@@ -324,6 +326,8 @@ namespace rentevex
 					}
 					else
 					{
+						socketSendBytes(new byte[0],sock);
+						return;
 					}
 					int bufflen = (int)read.Length;
 					byte[] buff = new byte[bufflen];

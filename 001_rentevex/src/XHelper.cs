@@ -27,7 +27,8 @@ namespace rentevex
 		}
 
 		/// <summary>
-		/// "connectedToInternet" answers "true" or "false"; "invalidate" repaints the current screen.
+		/// "connectedToInternet" answers "true" or "false"; "invalidate" repaints the current screen;
+		/// an IR plugin's lines (irid:, progress:, ircode:, ERROR:) go to IR.ProcessCommand.
 		/// Other commands are not known and answer "".
 		/// </summary>
 		public string SendCommand(string command)
@@ -36,6 +37,8 @@ namespace rentevex
 				return ConnectedToNet() ? "true" : "false";
 			if(command == "invalidate")
 				Invalidate();
+			else if(command.StartsWith("irid:") || command.StartsWith("progress:") || command.StartsWith("ircode:") || command.StartsWith("ERROR:"))
+				control.ir.ProcessCommand(command);
 			return "";
 		}
 

@@ -1070,7 +1070,7 @@ namespace rentevex
 			}
 			else if(command.StartsWith("command:"))
 			{
-				command = command.Replace("command:","");
+				command = command.Substring("command:".Length);
 				if(command != "")
 				{
 					string[] commandactions = command.Split(':');

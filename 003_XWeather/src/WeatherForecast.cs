@@ -452,9 +452,9 @@ namespace XWeather
 					{
 						DailyForecast day = new DailyForecast();
 						day.detailedOutlook = outlook;
-						// Later rows map to the date by row index, adding i-1 days without regard
-						// to offsetdays.
-						day.date = DateTime.Now.AddDays(i-1);
+						// Later rows are one day each, after the two day/night pairs (one pair
+						// and tonight without "Today").
+						day.date = DateTime.Now.AddDays(i-2-offsetdays);
 						dailyForecasts.Add(day);
 					}
 				}

@@ -28,6 +28,8 @@ namespace WebHost
 		{
 			int port = Int32.Parse(args[0]);
 			root = Path.GetFullPath(args[1]);
+			generators["weather.yahoo.com"] = new PageGenerator(WeatherPages.Page);
+			generators["www.weather.com"] = new PageGenerator(WeatherPages.Page);
 			TcpListener listener = new TcpListener(IPAddress.Loopback, port);
 			listener.Start();
 			Console.WriteLine("WebHost on 127.0.0.1:" + port + " serving " + root);

@@ -38,6 +38,10 @@ namespace rentevex
 				myListener = new TcpListener(IPAddress.Parse(ip),port); 
 				if (debug) MessageBox.Show("start TcpListener");
 				myListener.Start();
+				// The first client screen is built here, on the thread that starts the server, not on the
+				// listener thread while the program goes on loading: Mono's libgdiplus corrupts its memory
+				// when two threads lay out text at once.
+				AddClient(640,480);
 				Thread th = new Thread(new ThreadStart(StartListen));
 				th.Start();
 			} 
@@ -173,7 +177,6 @@ namespace rentevex
 		public void StartListen()
 		{
 			if (debug) MessageBox.Show("startup seq1");
-			AddClient(640,480);
 			ClientState cs = GetClient(640,480);
 			
 			if (debug) MessageBox.Show("startup seq2");

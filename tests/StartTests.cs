@@ -1,4 +1,5 @@
 using System.Drawing;
+using System.IO;
 using Xunit;
 
 namespace Tests
@@ -33,6 +34,27 @@ namespace Tests
 				run.Key("Escape");
 				using (Bitmap back = run.Screenshot())
 					Assert.True(Difference(menu, back) < 0.02, "Esc goes back to the menu");
+			}
+		}
+
+		// Job 3: a skin button's "play sound resource" plays the wave file of the skin's sound resource it names
+		// (resources/sounds.xml); a name the skin has no resource for plays nothing.
+		[Fact]
+		public void PlaySoundResourcePlaysTheNamedSkinSound()
+		{
+			using (ProgramRun run = new ProgramRun(delegate(string dir)
+			{
+				string menu = Path.Combine(dir, "skins/default/menu.xml");
+				File.WriteAllText(menu, File.ReadAllText(menu)
+					.Replace("command:quatevio:goto screen:help", "command:quatevio:play sound resource:CLICK")
+					.Replace("command:quatevio:goto screen:web", "command:quatevio:play sound resource:missing"));
+			}))
+			{
+				string log = Path.Combine(run.dir, "winmm.log");
+				run.Click(run.SkinPoint("menu", "Web"));
+				run.Click(run.SkinPoint("menu", "Help"));
+				Assert.True(ProgramRun.WaitFor(delegate { return File.Exists(log); }, 5), "a sound is played");
+				Assert.Equal(new string[] { "PlaySound " + run.dir + "/skins/default/sounds/click.wav" }, File.ReadAllLines(log));
 			}
 		}
 	}

@@ -1774,6 +1774,9 @@ namespace rentevex
                 }
 				else if ( command == "play sound resource" )
 				{
+					SoundResource sound = control.resources.GetSound((string)parameters[0]);
+					if( sound != null )
+						sound.PlayClickSound(control);
 				}
 				else if(command == "spider set")
 				{
@@ -2006,6 +2009,7 @@ namespace rentevex
 					control.currentscreen.SendToBack();
 				else if(command == "hide mouse")
 				{
+					control.currentscreen.HideMouse();
 				}
 				else if(command == "mimic")
 				{

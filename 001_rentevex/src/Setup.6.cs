@@ -54,7 +54,7 @@ namespace rentevex
 			"quatevio|button state set|Button|State", "quatevio|button state next|Button",
 			"quatevio|button state prev|Button", "quatevio|set input text|Text", "quatevio|refresh image library",
 			"quatevio|button set text|Button|Text", "quatevio|button next page|Button",
-			"quatevio|button prev page|Button", "quatevio|play sound resource",
+			"quatevio|button prev page|Button", "quatevio|play sound resource|Sound",
 			"quatevio|spider set|Category|Spiders", "quatevio|spider search", "quatevio|spider save",
 			"quatevio|spider save info", "quatevio|button show|Button", "quatevio|button hide|Button",
 			"quatevio|button select|Button", "quatevio|popup help", "quatevio|exit", "quatevio|exit client",

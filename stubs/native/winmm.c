@@ -1,6 +1,7 @@
-/* Stands in for winmm.dll under Mono on Linux: PlaySound reads the wave file it is given and answers
- * whether it could (it plays no sound); waveOutGetVolume/waveOutSetVolume keep the master volume (low
- * word left, high word right channel) for this process. */
+/* Stands in for winmm.dll under Mono on Linux: PlaySound reads the wave file it is given, records each
+ * one it could read in winmm.log in the working directory and answers whether it could (it plays no
+ * sound); waveOutGetVolume/waveOutSetVolume keep the master volume (low word left, high word right
+ * channel) for this process. */
 #include <stdint.h>
 #include <stdio.h>
 #include <string.h>
@@ -20,6 +21,11 @@ int PlaySound(const char *file, intptr_t module, int flags)
 		;
 	ok = !ferror(f) && n == sizeof(head) && memcmp(head, "RIFF", 4) == 0 && memcmp(head + 8, "WAVE", 4) == 0;
 	fclose(f);
+	if (ok && (f = fopen("winmm.log", "a")) != NULL)
+	{
+		fprintf(f, "PlaySound %s\n", file);
+		fclose(f);
+	}
 	return ok;
 }
 

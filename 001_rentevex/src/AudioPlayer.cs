@@ -421,6 +421,7 @@ namespace rentevex
             if (synchThread == null)
             {
                 synchThread = new Thread(new ThreadStart(SynchPlayers));
+                synchThread.IsBackground = true;
                 synchThread.Start();
             }
             else
@@ -429,6 +430,7 @@ namespace rentevex
                     if (!synchThread.IsAlive)
                     {
                         synchThread = new Thread(new ThreadStart(SynchPlayers));
+                        synchThread.IsBackground = true;
                         synchThread.Start();
                     }
                
@@ -473,7 +475,7 @@ namespace rentevex
                 // Polls every 50 ms until the main player is at least 50 ms into the track, so
                 // offsets are not measured before playback has started.
                 int time = getPositionInMilliseconds();
-                    while (time < 50)
+                    while (time < 50 && listenerPlayers.Count > 0)
                     {
                         time = getPositionInMilliseconds();
                         Thread.Sleep(50);
@@ -677,7 +679,9 @@ namespace rentevex
       
                 if (curdiff == 0)
                       break;
-                if (last)
+                if (subby == 0)
+                    specialOffeset = 0;
+                else if (last)
                 {
                     // The ratio of the previous gap to the gap change becomes the correction for
                     // the next seek. For example, diff1=40 and diff=10 give subby=30 and val=1.33,

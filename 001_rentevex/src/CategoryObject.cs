@@ -747,6 +747,8 @@ namespace rentevex
 				if (cobject.categoryObjects.Count>0)
 				{
 					found = CategoryObjectExitst(co, cobject.categoryObjects);
+					if (found)
+						break;
 				}
 			}
 			return found;
@@ -828,8 +830,8 @@ namespace rentevex
 								{
 									CategoryObject subCO = CatObjectFromXML(myReader, control);     
 									newObj.AddCategoryObject(subCO);
-									myReader.Read();
 								}
+								myReader.Read();
 							}
 						}
 						break;
@@ -1091,7 +1093,7 @@ namespace rentevex
 				System.IO.FileStream fs = System.IO.File.Open(filename, System.IO.FileMode.Create);
 				StreamWriter w = new StreamWriter(fs, System.Text.Encoding.UTF8);
 				w.WriteLine("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
-				w.WriteLine("<database url=\"" + display + "\">");
+				w.WriteLine("<database url=\"" + System.Security.SecurityElement.Escape(display) + "\">");
 				w.WriteLine("</database>");
 				w.Close();
 				fs.Close();
@@ -1262,6 +1264,8 @@ namespace rentevex
 				af.readID3v1Tags();
 				long end = af.endpos;
 				long start = af.startpos;
+				if (end==-1 || start==-1)
+					return new Bitmap(1,1);
 				FileStream fin2 = new FileStream(file, FileMode.Open, FileAccess.Read);              
 				byte[] myByteArray2 = new byte[end - start];     
 				int count = (int)(end - start);
@@ -1600,6 +1604,8 @@ namespace rentevex
 		{
 			Image cover = null;
 			Monitor.Enter(streamKey);
+			try
+			{
 			if (imageStream==null && noload==false)
 			{
 				imageStream = new MemoryStream();
@@ -1624,7 +1630,9 @@ namespace rentevex
 				try
 				{
 					LoadStream(tmp, control, cat);
-					cover = System.Drawing.Image.FromStream(tmp,true);
+					Image tmpcover = System.Drawing.Image.FromStream(tmp,true);
+					cover = new Bitmap(tmpcover);
+					tmpcover.Dispose();
 				}
 				catch(Exception e)
 				{
@@ -1645,7 +1653,11 @@ namespace rentevex
 					cover = new System.Drawing.Bitmap(1,1);
 				}
 			}
-			Monitor.Exit(streamKey);
+			}
+			finally
+			{
+				Monitor.Exit(streamKey);
+			}
 
 			// Scaling happens after the lock is released. Fake covers are stretched to r, while
 			// real covers keep their aspect ratio and shadow receives the rectangle actually

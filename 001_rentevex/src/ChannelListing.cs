@@ -218,8 +218,16 @@ public class TvChannel :XPluginSDK.Channel
 			FileStream readerFileStream = File.Open(datFile, FileMode.Open);
 			BinaryFormatter binaryFormatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
 			
-			icon =(Image) binaryFormatter.Deserialize(readerFileStream);   
-    		readerFileStream.Close();
+			try
+			{
+				icon =(Image) binaryFormatter.Deserialize(readerFileStream);   
+    			readerFileStream.Close();
+			}
+			catch(Exception)
+			{
+				readerFileStream.Close();
+				File.Delete(datFile);
+			}
 		}
 	}
 

@@ -1826,7 +1826,7 @@ namespace rentevex
 						search = control.currentForm.lastRealInputButton.input;
 					}
 					Category spidercat = control.getCategoryByName( "spider" );
-					CategoryObject curselection = control.spiderCategory.GetSelectedObject();
+					CategoryObject curselection = control.spiderCategory != null ? control.spiderCategory.GetSelectedObject() : null;
 					if( spidercat != null )
 					{
 						spidercat.spiderselection = curselection;
@@ -2258,13 +2258,13 @@ namespace rentevex
 										PicButton button = (PicButton)(newform.formSkin.buttonPositions.buttons[j]);
 										if(button.axWebBrowser1 != null)
 										{
-											control.currentscreen.Controls.Add(button.axWebBrowser1);
+											cs.control.currentscreen.Controls.Add(button.axWebBrowser1);
 										}
 										if( button.defaultNav )
 										{
-											control.currentForm.SaveCurrentButton();
-											control.currentForm.currentButton = button;
-											control.currentForm.currentButton.enterPicButton( control.currentForm , false );
+											cs.control.currentForm.SaveCurrentButton();
+											cs.control.currentForm.currentButton = button;
+											cs.control.currentForm.currentButton.enterPicButton( cs.control.currentForm , false );
 										}
 									}
 								}
@@ -2373,6 +2373,7 @@ namespace rentevex
 					if ( filter == "" )
 					{
 						filter = "root";
+						realfilters.Clear();
 						realfilters.Add("root");
 					}
 					PicButton filterbutton = control.currentForm.getPicButton("filterdetails");

@@ -45,10 +45,10 @@ namespace rentevex
 		private Event GetEvent(string eventid, ArrayList eventgroups)
 		{
 			Event retvalue = null;
-			// The skin group is searched first at every level of the recursion; this comparison
-			// keeps the search from recursing into the skin list again when that list is itself
-			// being searched.
-			if(eventgroups != skinEventGroup.eventGroups)
+			// The skin group is searched first, only at the top level of the recursion; this
+			// comparison keeps the search from recursing into the skin list again from any
+			// nested level.
+			if(eventgroups == this.eventGroups)
 				retvalue = GetEvent(eventid, skinEventGroup.eventGroups);
 			if(retvalue == null)
 			{

@@ -111,6 +111,7 @@ namespace rentevex
 					{
 						this.size = size;
 						this.font = new Font(familyName,(float)size,GraphicsUnit.Pixel);
+						setStyle(style);
 					}
 				}
 		}
@@ -270,7 +271,7 @@ namespace rentevex
 		}
 		
 		/// <summary>
-		/// The copy has no children, parent, relative size, casetype or ppc flags, and fontColor is
+		/// The copy has no children, parent, relative size or ppc flags, and fontColor is
 		/// shared by reference. It serves as the before-state snapshot for FixTraits.
 		/// </summary>
 		public FontType Clone()
@@ -290,6 +291,7 @@ namespace rentevex
 			newfonttype.shadow = shadow;
 			newfonttype.outline = outline;
 			newfonttype.textMovement = textMovement;
+			newfonttype.casetype = casetype;
 			return newfonttype;
 		}
 		/// <summary>
@@ -408,7 +410,7 @@ namespace rentevex
 				{
 					ft.setBackgroundHexColor(newfont.backgroundHexColor);
 				}
-				else if(ft.backgroundOutlineColor == original.backgroundOutlineColor && newfont.backgroundOutlineColor != original.backgroundOutlineColor)
+				else if(ft.backgroundOutlineColorHex == original.backgroundOutlineColorHex && newfont.backgroundOutlineColorHex != original.backgroundOutlineColorHex)
 				{
 					ft.setBackgroundOulineColorHex(Menu.ColorToHex(newfont.backgroundOutlineColor.color));
 				}

@@ -1226,8 +1226,7 @@ namespace rentevex
 
 		/// <summary>
 		/// The readskins lock of the main control is used when there is one, so all writes share a
-		/// single lock. An exception while writing skips the Exit at the end and leaves the lock
-		/// held.
+		/// single lock. The lock is released even when writing throws.
 		/// </summary>
 		public void toXML()
 		{
@@ -1236,6 +1235,8 @@ namespace rentevex
 			else
 				System.Threading.Monitor.Enter(control.readskins);
 
+			try
+			{
 			String filename = GetFilename();
 			XmlWriterSettings settings = new XmlWriterSettings();
 			settings.Indent = true;
@@ -1480,10 +1481,14 @@ namespace rentevex
 				xtw.Close();
 			}
 
+			}
+			finally
+			{
 			if (control.maincontrol != null)
 				System.Threading.Monitor.Exit(control.maincontrol.readskins);
 			else
 				System.Threading.Monitor.Exit(control.readskins);
+			}
         }
 
     }

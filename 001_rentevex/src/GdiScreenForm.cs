@@ -15,6 +15,7 @@ namespace rentevex {
         public bool active = false;
         private Control control = null;
         bool mousealwayson = false;
+        private Thread mouseCheckerThread = null;
         private GdiScreenKeys textBox1;
         private System.ComponentModel.IContainer components = null;
 
@@ -50,7 +51,10 @@ namespace rentevex {
         }
 
         public void StartMouseChecker() {
+            if (mouseCheckerThread != null && mouseCheckerThread.IsAlive) return;
             Thread CheckMouse = new Thread(new ThreadStart(CheckMouseTime));
+            CheckMouse.IsBackground = true;
+            mouseCheckerThread = CheckMouse;
             CheckMouse.Start();
         }
 
@@ -69,9 +73,13 @@ namespace rentevex {
             mousealwayson = false;
         }
         public void CheckMouseTime() {
-            while (true) {
+            while (!this.IsDisposed) {
                 if (mousealwayson) control.lastMouseMove = DateTime.Now;
-                ToggleMouse();
+                try {
+                    ToggleMouse();
+                } catch (InvalidOperationException) {
+                    if (this.IsDisposed || this.Disposing) return;
+                }
                 Thread.Sleep(200);
             }
         }

@@ -28,9 +28,9 @@ namespace IconHelper
 			public IntPtr hIcon;
 			public int iIcon;
 			public uint dwAttributes;
-			[MarshalAs(UnmanagedType.LPStr)]
+			[MarshalAs(UnmanagedType.ByValTStr, SizeConst = 260)]
 			public string szDisplayName;
-			[MarshalAs(UnmanagedType.LPStr)]
+			[MarshalAs(UnmanagedType.ByValTStr, SizeConst = 80)]
 			public string szTypeName;
 		};
 		
@@ -106,20 +106,24 @@ namespace IconHelper
 			int fileInfoSize = Marshal.SizeOf(shfi);
 			SHGFI flags;
 
-			// Always false, so only SHGFI_ICON is passed; size and linkOverlay have no effect.
-			bool excludeOverlays = false;
+			// Overlay and size follow the linkOverlay and size parameters.
+			bool excludeOverlays = !linkOverlay;
 			if (!excludeOverlays)
-				flags = SHGFI.SHGFI_ICON;
+				flags = SHGFI.SHGFI_ICON | SHGFI.SHGFI_LINKOVERLAY;
 			else
-				flags = SHGFI.SHGFI_ICON | SHGFI.SHGFI_OPENICON;
+				flags = SHGFI.SHGFI_ICON;
+			if (IconSize.Small == size)
+				flags |= SHGFI.SHGFI_SMALLICON;
 			
 			try
 			{
 				// 256 is passed as the file-attribute argument; without SHGFI_USEFILEATTRIBUTES
 				// the real file is queried.
 				SHGetFileInfo(name, 256, out shfi, (uint)fileInfoSize, flags );
-				// The icon wraps the shell handle directly; nothing here destroys it.
-				return System.Drawing.Icon.FromHandle(shfi.hIcon);
+				// The clone owns its own handle, so the shell handle can be destroyed right after.
+				System.Drawing.Icon icon = (System.Drawing.Icon)System.Drawing.Icon.FromHandle(shfi.hIcon).Clone();
+				User32.DestroyIcon(shfi.hIcon);
+				return icon;
 			}
 			catch(Exception)
 			{

@@ -40,8 +40,8 @@ namespace rentevex
 			{
 				MediaType mt = (MediaType)mediaTypes[i];
 				sw.WriteLine(" <mediatype>");
-				sw.WriteLine("  <name>" + mt.name + "</name>");
-				sw.WriteLine("  <extentions>" + mt.extentions + "</extentions>");
+				sw.WriteLine("  <name>" + System.Security.SecurityElement.Escape(mt.name) + "</name>");
+				sw.WriteLine("  <extentions>" + System.Security.SecurityElement.Escape(mt.extentions) + "</extentions>");
 				if(mt.runEvent != null)
 					sw.WriteLine("  <event>" + mt.runEvent.GetEventId() + "</event>");
 				sw.WriteLine(" </mediatype>");

@@ -416,7 +416,7 @@ namespace rentevex
                                                 newpage = totalpages;
 
                                         }
-                                    if ((newpage != 0) && (newpage != currentpage))
+                                    if ((newpage > 0) && (newpage != currentpage))
                                     {
                                         if (ct.scrollpage != newpage)
                                         {
@@ -442,20 +442,21 @@ namespace rentevex
         
 
         /// <summary>
-        /// Holds c.DrawImageKey for the whole draw and releases it only at the end; an exception
-        /// thrown in between leaves the monitor held, so everything reached from here must not
-        /// throw past the inner catches.
+        /// Holds c.DrawImageKey for the whole draw and releases it at the end, also when an
+        /// exception is thrown in between.
         /// </summary>
         public void drawImage(Graphics g, Control c)
         {
             Monitor.Enter(c.DrawImageKey);
+            try
+            {
             // Cleared by every special-purpose id (bars, scrollbar, equalizer band, now-playing,
             // status) so the generic text and image drawing below is skipped for them.
             bool You_Are_READY = true;
 
             // While the form is paused, category buttons get a dashed outline so their area is
             // visible even when empty.
-            if ((c.currentForm.paused) && (this.category != null))
+            if ((c.currentForm != null) && (c.currentForm.paused) && (this.category != null))
             {
                 Pen pentmp = new Pen(Color.GreenYellow);
                 pentmp.DashStyle = System.Drawing.Drawing2D.DashStyle.DashDotDot;
@@ -1035,7 +1036,11 @@ namespace rentevex
                 }
             }            
                 }
+            }
+            finally
+            {
             Monitor.Exit(c.DrawImageKey);
+            }
         }
 		public Image GetUp()
 		{

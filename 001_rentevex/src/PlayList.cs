@@ -361,9 +361,11 @@ namespace rentevex
                 if (playlistfilename != null)
                     playlistfilename.categoryObjects.Remove(co);
                 // position and nextToPlay are read by the watcher thread, so they are recomputed
-                // under the lock. If the track playing was just removed, IndexOf gives -1.
+                // under the lock. If the track playing was just removed, position keeps its old
+                // index, which now holds its successor.
                 Monitor.Enter(key);
-                if (playing != null)
+                playedList.Remove(co);
+                if (playing != null && this.playlist.IndexOf(playing) != -1)
                     position = this.playlist.IndexOf(playing);
                 // In shuffle modes the pending pick is kept, so removing a track does not reroll
                 // what plays next.
@@ -1646,7 +1648,7 @@ namespace rentevex
                 for (int i = 0; i < playlist.Count; i++)
                 {
                     CategoryObject c = (CategoryObject)playlist[i];
-                    if (c.parameter != (string)paras[i])
+                    if (c == null || c.parameter != (string)paras[i])
                     {
                         update = true;
                         break;
@@ -1684,7 +1686,7 @@ namespace rentevex
             for (int i = 0; i < playlist.Count; i++)
             {
                 CategoryObject co = (CategoryObject)playlist[i];
-                if (co.parameter == para)
+                if (co != null && co.parameter == para)
                 {
                     ret = co;
                     break;
@@ -1695,7 +1697,8 @@ namespace rentevex
 
         /// <summary>
         /// Without repeat, when the last track is playing in order, nothing follows, unless single
-        /// play is set.
+        /// play is set. A track playing that was taken out of the queue leaves position on its
+        /// successor, which GetNextPlaylistObject then picks.
         /// </summary>
         private CategoryObject GetNextAudioFile()
         {
@@ -1709,7 +1712,7 @@ namespace rentevex
 
             if (!repeat)
             {
-                if (position == playlist.Count - 1 && !singlePlay)
+                if (position == playlist.Count - 1 && !singlePlay && !shuffle && !albumshuffle && (playing == null || playlist.Contains(playing)))
                     p = null;
             }
 

@@ -477,6 +477,10 @@ namespace rentevex
 				if (uid!="") uniqueid=uid;
 			}
 		}
+		private static string Esc(object o)
+		{
+			return o==null ? "" : System.Security.SecurityElement.Escape(o.ToString());
+		}
 		/// <summary>
 		/// Save all the settings to the quatevio.xml
 		/// </summary>
@@ -492,10 +496,10 @@ namespace rentevex
 			writer.WriteLine("<quatevio>");
 			// "0" is the default, so omitting it still reloads as "0".
 			if (speed!="0")
-				writer.WriteLine("<speed>" + speed + "</speed>");
-			writer.WriteLine("<skin>" + skinName + "</skin>");
+				writer.WriteLine("<speed>" + Esc(speed) + "</speed>");
+			writer.WriteLine("<skin>" + Esc(skinName) + "</skin>");
 			// The theme is taken from the control's resources, not from the skintheme field.
-			writer.WriteLine("<skintheme>" + control.resources.theme + "</skintheme>");
+			writer.WriteLine("<skintheme>" + Esc(control.resources.theme) + "</skintheme>");
 			// bool.ToString writes "True" or "False". FromXML compares case-insensitively against
 			// "TRUE".
 			writer.WriteLine("<disablegui>" + disablegui + "</disablegui>");
@@ -503,46 +507,46 @@ namespace rentevex
 			writer.WriteLine("<loadhttpimages>" + loadhttpimages + "</loadhttpimages>");
 			writer.WriteLine("<loadrss>" + loadrss + "</loadrss>");
 			writer.WriteLine("<monitor>" + monitor + "</monitor>");
-			writer.WriteLine("<daemonlocation>" + deamonlocation + "</daemonlocation>");
-			writer.WriteLine("<daemondrive>" + deamondrive + "</daemondrive>");
+			writer.WriteLine("<daemonlocation>" + Esc(deamonlocation) + "</daemonlocation>");
+			writer.WriteLine("<daemondrive>" + Esc(deamondrive) + "</daemondrive>");
 			writer.WriteLine("<xmltvChannels>" + xmltvChannelsPerScreen + "</xmltvChannels>");
 			writer.WriteLine("<xmltvHours>" + xmltvHoursPerScreen + "</xmltvHours>");
 			writer.WriteLine("<slideShowSpeed>" + slideShowSpeed + "</slideShowSpeed>");
-			writer.WriteLine("<startServerAddress>" + startServerAddress + "</startServerAddress>");
+			writer.WriteLine("<startServerAddress>" + Esc(startServerAddress) + "</startServerAddress>");
 			writer.WriteLine("<startInServerMode>" + startInServerMode + "</startInServerMode>");
 			writer.WriteLine("<startInClientMode>" + startInClientMode + "</startInClientMode>");
 			writer.WriteLine("<startWebServer>" + startWebServer + "</startWebServer>");
-			writer.WriteLine("<connectServerAddress>" + connectServerAddress + "</connectServerAddress>");
-			writer.WriteLine("<startUpScreen>" + startUpScreen + "</startUpScreen>");
-			writer.WriteLine("<offlinedrive>" + offlinedrive + "</offlinedrive>");
+			writer.WriteLine("<connectServerAddress>" + Esc(connectServerAddress) + "</connectServerAddress>");
+			writer.WriteLine("<startUpScreen>" + Esc(startUpScreen) + "</startUpScreen>");
+			writer.WriteLine("<offlinedrive>" + Esc(offlinedrive) + "</offlinedrive>");
 			writer.WriteLine("<playButtonSounds>" + playButtonSounds + "</playButtonSounds>");
 			writer.WriteLine("<increasesmallerresolution>" + increasesmallerresolution + "</increasesmallerresolution>");
-			writer.WriteLine("<customresolution>" + customresolution + "</customresolution>");
-			writer.WriteLine("<location>" + location + "</location>");
+			writer.WriteLine("<customresolution>" + Esc(customresolution) + "</customresolution>");
+			writer.WriteLine("<location>" + Esc(location) + "</location>");
 			writer.WriteLine("<sizeable>" + sizeable + "</sizeable>");
-			writer.WriteLine("<irplugin>" + irplugin + "</irplugin>");
+			writer.WriteLine("<irplugin>" + Esc(irplugin) + "</irplugin>");
 			writer.WriteLine("<hideaudioplayer>" + hideaudioplayer + "</hideaudioplayer>");
 
 			writer.WriteLine("<animations>" + animations + "</animations>");
 			writer.WriteLine("<touchscreen>" + touchscreen + "</touchscreen>");
-			writer.WriteLine("<language>" + this.language + "</language>");
+			writer.WriteLine("<language>" + Esc(this.language) + "</language>");
 			// Written only when true. An absent element leaves the default false.
 			if (staticmode)
 				writer.WriteLine("<staticmode>" + staticmode + "</staticmode>");
 
-			writer.WriteLine("<username>" + username + "</username>");
-			writer.WriteLine("<password>" + password + "</password>");
+			writer.WriteLine("<username>" + Esc(username) + "</username>");
+			writer.WriteLine("<password>" + Esc(password) + "</password>");
 
-			writer.WriteLine("<uniqueid>" + uniqueid + "</uniqueid>");
+			writer.WriteLine("<uniqueid>" + Esc(uniqueid) + "</uniqueid>");
 
 			writer.WriteLine("<nowplaying>" + nowplaying + "</nowplaying>");
-			writer.WriteLine("<webserverpassword>" + webserverpassword + "</webserverpassword>");
-			writer.WriteLine("<webserverport>" + webserverport + "</webserverport>");
+			writer.WriteLine("<webserverpassword>" + Esc(webserverpassword) + "</webserverpassword>");
+			writer.WriteLine("<webserverport>" + Esc(webserverport) + "</webserverport>");
 			writer.WriteLine("<databases>");//Write all the track files to disk
 			for (int i=0; i<this.databases.Count; i++) 
 			{
 				string database=(string)this.databases[i];
-				writer.WriteLine("  <database>" + database + "</database>");
+				writer.WriteLine("  <database>" + Esc(database) + "</database>");
 			}
 			writer.WriteLine("</databases>");
 			writer.WriteLine("<audioplayers>"); //Write all the plugins and their volume to disk
@@ -551,9 +555,9 @@ namespace rentevex
 				string audioplayer=(string)audioplayers[i];
 				int volume = control.GetVolume(audioplayer);
 				if (volume==-1)
-					writer.WriteLine("  <audioplayer>" + audioplayer + "</audioplayer>");
+					writer.WriteLine("  <audioplayer>" + Esc(audioplayer) + "</audioplayer>");
 				else
-					writer.WriteLine("  <audioplayer volume=\"" + volume + "\">" + audioplayer + "</audioplayer>");
+					writer.WriteLine("  <audioplayer volume=\"" + volume + "\">" + Esc(audioplayer) + "</audioplayer>");
 			}
 			writer.WriteLine("</audioplayers>");
 			writer.WriteLine("</quatevio>");

@@ -231,7 +231,15 @@ namespace rentevex
 						int end = sBuffer.IndexOf("\r\n",idx);
 						string b64 = sBuffer.Substring(idx+auth.Length,end-(idx+auth.Length));
 						b64=b64.Trim();
-						byte[] decbuff = Convert.FromBase64String(b64);
+						byte[] decbuff;
+						try
+						{
+							decbuff = Convert.FromBase64String(b64);
+						}
+						catch (FormatException)
+						{
+							decbuff = new byte[0];
+						}
 
 						string dec = Encoding.ASCII.GetString( decbuff );
 
@@ -271,6 +279,11 @@ namespace rentevex
 					}
 
 					get_pos = sBuffer.IndexOf("HTTP",1);
+					if (get_pos == -1)
+					{
+						mySocket.Close();
+						continue;
+					}
 					string protocol = sBuffer.Substring(get_pos,8);
 					filename=sBuffer.Substring(0,get_pos-1);
 
@@ -299,10 +312,13 @@ namespace rentevex
 
 
 
-					int host_end = sBuffer.IndexOf("\r\n",host_pos);
+					int host_end = host_pos == -1 ? -1 : sBuffer.IndexOf("\r\n",host_pos);
 
-					string host_get = sBuffer.Substring(host_pos+5,host_end-(host_pos+5));
-					host = host_get.Trim();
+					if (host_end != -1)
+					{
+						string host_get = sBuffer.Substring(host_pos+5,host_end-(host_pos+5));
+						host = host_get.Trim();
+					}
 
 					filename.Replace("\\", "/");
 

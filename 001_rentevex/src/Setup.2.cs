@@ -365,6 +365,7 @@ namespace rentevex
 
 		private void button12_Click(object sender, System.EventArgs e)
 		{
+			if (comboBox1.SelectedIndex < 0) return;
 			Screen[] screens = Screen.AllScreens;
 			Screen s = screens[comboBox1.SelectedIndex];
 			
@@ -641,6 +642,7 @@ namespace rentevex
 		/// </summary>
 		private void button14_Click_1(object sender, System.EventArgs e)
 		{
+			if (comboBox3.SelectedIndex < 0) return;
 			string theme = (string)comboBox3.Items[comboBox3.SelectedIndex];
 			this.control.xlobbyobj.skinName = theme;
 			control.xlobbyobj.ToXML(control);
@@ -928,7 +930,7 @@ namespace rentevex
 
 
 		/// <summary>
-		/// After a delete the combo box is forced to index 0, which throws if no databases remain.
+		/// After a delete the combo box is forced to index 0 when any databases remain.
 		/// </summary>
 		private void button31_Click(object sender, System.EventArgs e)
 		{
@@ -936,7 +938,7 @@ namespace rentevex
 			{
 				control.DeleteDatabase((string)listBox6.SelectedItem);
 				LoadDatabases();
-				comboBox7.SelectedIndex=0;
+				if (comboBox7.Items.Count > 0) comboBox7.SelectedIndex=0;
 			}
 		}
 

@@ -85,6 +85,8 @@ namespace rentevex
 		{
 			Monitor.Enter(key);
 			MemoryStream ms=new MemoryStream();
+			try
+			{
 			if (Connected())
 			{
 				if (nts.CanWrite)
@@ -123,7 +125,11 @@ namespace rentevex
 			{
 				Connect(0);
 			}
-			Monitor.Exit(key);
+			}
+			finally
+			{
+				Monitor.Exit(key);
+			}
 			return ms;
 		}
 		public void SetLastSend(TimeSpan timespan)

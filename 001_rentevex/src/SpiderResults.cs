@@ -46,7 +46,7 @@ namespace rentevex
 				GetInfo();
 			}
 
-			bool gotdownload = LoadImageStream();
+			bool gotdownload = LoadImageStream() || imagems != null;
 
 			if(this.category != null && !gotdownload)
 			{
@@ -196,7 +196,7 @@ namespace rentevex
 					Uri uri = new Uri(pageurl);
 					retUrl = "http://" + uri.Authority + url;
 				}
-				else if(url.StartsWith("http://"))
+				else if(url.StartsWith("http://") || url.StartsWith("https://"))
 					retUrl = url;
 				else
 				{

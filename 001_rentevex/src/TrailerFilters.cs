@@ -96,7 +96,7 @@ namespace rentevex
 					CategoryObject b=(CategoryObject)allfiles[i];
 					string et=b.parameter;
 					bool canplay=false;
-					if (filteringvalue==""){
+					if (filteringvalue=="" || !filteringOn){
 						canplay=true;
 						
 					}
@@ -194,7 +194,7 @@ namespace rentevex
 			}
 			if (playtypes.Count==0)
 			{
-				if (genre.ToUpper()==trailergenres.ToUpper())
+				if (Array.IndexOf(trailergenres.ToUpper().Split(','),genre.ToUpper())!=-1)
 					canplay=true;
 			}
 			else
@@ -230,14 +230,14 @@ namespace rentevex
 			FileStream fs=File.Open(Control.GetCurrentDirectory()+"/"+filestr,FileMode.Create);
 			StreamWriter sw=new StreamWriter(fs,Encoding.UTF8);
 			sw.WriteLine("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
-			sw.WriteLine("<trailerFilters filter=\""+filter+"\">");
+			sw.WriteLine("<trailerFilters filter=\""+System.Security.SecurityElement.Escape(filter)+"\">");
             for (int i=0;i<filters.Count;i++)
             {
 				TrailerFilter tf=(TrailerFilter)filters[i];
                 sw.WriteLine(" <trailerFilter>");
-                sw.WriteLine("  <type>"+tf.type+"</type>");
-                sw.WriteLine("  <when>"+tf.whentype+"</when>");
-                sw.WriteLine("  <play>"+tf.playtype+"</play>");
+                sw.WriteLine("  <type>"+System.Security.SecurityElement.Escape(tf.type)+"</type>");
+                sw.WriteLine("  <when>"+System.Security.SecurityElement.Escape(tf.whentype)+"</when>");
+                sw.WriteLine("  <play>"+System.Security.SecurityElement.Escape(tf.playtype)+"</play>");
                 sw.WriteLine(" </trailerFilter>");
             }
             sw.WriteLine("</trailerFilters>");

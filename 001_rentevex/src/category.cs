@@ -349,7 +349,8 @@ namespace rentevex
 		{
 			control.RefreshDB(rootObject);
 
-			ClearGroupCovers();
+			lock(drawingKey)
+				ClearGroupCovers();
 		}
 		public void SetDB(CategoryObject co)
 		{
@@ -1665,7 +1666,9 @@ namespace rentevex
 					this.selectedObjectCover.categoryObject=GetSelectedObject();
 					if(selectedObjectCover.image!=null)
 						this.selectedObjectCover.image.Dispose();
-					this.selectedObjectCover.image=selectedObjectCover.categoryObject.GetNormalImage(control,rect,this);
+					this.selectedObjectCover.image=null;
+					if(selectedObjectCover.categoryObject!=null)
+						this.selectedObjectCover.image=selectedObjectCover.categoryObject.GetNormalImage(control,rect,this);
 				}
 			}
 			else
@@ -1673,7 +1676,9 @@ namespace rentevex
 				this.selectedObjectCover.categoryObject=GetSelectedObject();
 				if(selectedObjectCover.image!=null)
 					this.selectedObjectCover.image.Dispose();
-				this.selectedObjectCover.image=selectedObjectCover.categoryObject.GetNormalImage(control,rect,this);
+				this.selectedObjectCover.image=null;
+				if(selectedObjectCover.categoryObject!=null)
+					this.selectedObjectCover.image=selectedObjectCover.categoryObject.GetNormalImage(control,rect,this);
 			}
 
 				
@@ -2114,9 +2119,9 @@ namespace rentevex
 									{
 										int scan=start;
 										if(scan<0)
-											scan=currentObject.categoryObjects.Count+scan;
+											scan=(scan%currentObject.categoryObjects.Count+currentObject.categoryObjects.Count)%currentObject.categoryObjects.Count;
 										else if( scan>=currentObject.categoryObjects.Count)
-											scan=scan-currentObject.categoryObjects.Count;
+											scan=scan%currentObject.categoryObjects.Count;
 										CategoryObject map=(CategoryObject) currentObject.categoryObjects[scan];
 										
 										int currentTopcale2=(f3)*spacer+(f3)*(boxHeight+(textspacer));//theight						
@@ -2567,6 +2572,7 @@ namespace rentevex
 		private void LoadSurroundingCovers(int eachside,int start,bool preloadright)
 		{
 			ArrayList ids=new ArrayList();
+			lock(statekey)
 			for(int i=0;i<this.enterAreas.Count;i++)
 			{
 				MouseArea rect=(MouseArea) enterAreas[i];
@@ -2597,7 +2603,8 @@ namespace rentevex
 				{
 					CategoryObject newco=(CategoryObject) currentObject.categoryObjects[actual];
 					newco.LoadStreamScratch(control,this);
-					GetGroupCoverImage(preloadrect,newco,control,picButton);
+					lock(drawingKey)
+						GetGroupCoverImage(preloadrect,newco,control,picButton);
 					ids.Add(newco);
 				}
 			}
@@ -2615,7 +2622,8 @@ namespace rentevex
 				{
 					CategoryObject newco=(CategoryObject) currentObject.categoryObjects[actual2];
 					newco.LoadStreamScratch(control,this);
-					GetGroupCoverImage(preloadrect,newco,control,picButton);
+					lock(drawingKey)
+						GetGroupCoverImage(preloadrect,newco,control,picButton);
 
 					ids.Add(newco);
 				}

@@ -889,12 +889,14 @@ namespace rentevex
 					if(control.GetAddTrack())
 					{
 						addtrackbtn.setStatus("down");
-						playatrackbtn.setStatus("up");
+						if(playatrackbtn != null)
+							playatrackbtn.setStatus("up");
 					}
 					else
 					{
 						addtrackbtn.setStatus("up");
-						playatrackbtn.setStatus("down");
+						if(playatrackbtn != null)
+							playatrackbtn.setStatus("down");
 					}
 				}			
 

@@ -239,7 +239,7 @@ namespace rentevex
 			FileStream fs = File.Open(fileInfo.FullName, FileMode.Create);
 			System.IO.StreamWriter textWriter = new System.IO.StreamWriter(fs, System.Text.Encoding.UTF8);
 			textWriter.WriteLine("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
-			// Names and codes are written without XML escaping.
+			// Names and codes are written with XML escaping.
 			textWriter.WriteLine("<irdevice" + " antirepeat=\"" + this.antiRepeat + "\">");
 			
 			for(int i=0;i<irCommands.Count;i++)
@@ -247,11 +247,11 @@ namespace rentevex
 				IRCommand fp = (IRCommand)irCommands[i];
 				
 				textWriter.WriteLine(" <ircommand>");
-				textWriter.WriteLine("  <name>" + fp.name + "</name>");
-				textWriter.WriteLine("  <format>" + fp.format + "</format>");
-				textWriter.WriteLine("  <repeat>" + fp.repeat + "</repeat>");
-				textWriter.WriteLine("  <irid>" + fp.irid + "</irid>");
-				textWriter.WriteLine("  <ircode>" + fp.ircode + "</ircode>");
+				textWriter.WriteLine("  <name>" + System.Security.SecurityElement.Escape(fp.name) + "</name>");
+				textWriter.WriteLine("  <format>" + System.Security.SecurityElement.Escape(fp.format) + "</format>");
+				textWriter.WriteLine("  <repeat>" + System.Security.SecurityElement.Escape(fp.repeat) + "</repeat>");
+				textWriter.WriteLine("  <irid>" + System.Security.SecurityElement.Escape(fp.irid) + "</irid>");
+				textWriter.WriteLine("  <ircode>" + System.Security.SecurityElement.Escape(fp.ircode) + "</ircode>");
 				textWriter.WriteLine(" </ircommand>");
 			}
 			

@@ -376,8 +376,8 @@ namespace rentevex
 
 		public void ColorsToXml()
 		{
-			// Values are written without XML escaping, so a name containing '<' or '&' produces a
-			// file LoadColors cannot read back.
+			// Names are XML-escaped, so a name containing '<' or '&' can still be read back by
+			// LoadColors.
 			string xmlFile = control.skinDir + "resources" + "/" + "colors.xml";
 			FileStream fs = File.Open(xmlFile, FileMode.Create);
 			StreamWriter textWriter = new StreamWriter(fs, Encoding.UTF8);
@@ -388,7 +388,7 @@ namespace rentevex
 			{
 				ColorType ct = (ColorType)colors[i];
 				textWriter.WriteLine("  <color>");
-				textWriter.WriteLine("    <name>" + ct.name + "</name>");
+				textWriter.WriteLine("    <name>" + System.Security.SecurityElement.Escape(ct.name) + "</name>");
 				textWriter.WriteLine("    <hex>" + ct.GetHex() + "</hex>");
 				textWriter.WriteLine("  </color>");
 			}
@@ -411,9 +411,9 @@ namespace rentevex
 			{
 				SoundResource sound = (SoundResource)sounds[i];
 				textWriter.WriteLine("  <sound>");
-				textWriter.WriteLine("    <name>" + sound.name + "</name>");
-				textWriter.WriteLine("    <enter>" + sound.enter + "</enter>");
-				textWriter.WriteLine("    <click>" + sound.click + "</click>");
+				textWriter.WriteLine("    <name>" + System.Security.SecurityElement.Escape(sound.name) + "</name>");
+				textWriter.WriteLine("    <enter>" + System.Security.SecurityElement.Escape(sound.enter) + "</enter>");
+				textWriter.WriteLine("    <click>" + System.Security.SecurityElement.Escape(sound.click) + "</click>");
 				textWriter.WriteLine("  </sound>");
 			}
 

@@ -124,10 +124,11 @@ namespace rentevex
 			if (it.options == "movies")
 			{
 				// Movie templates need exactly four parameters: the lookup type, the poster
-				// folder, the poster xml and the exclude folder. The defaults are appended only
-				// when the count differs from four.
+				// folder, the poster xml and the exclude folder. The parameters are reset to the
+				// defaults only when the count differs from four.
 				if (it.parameters.Count != 4)
 				{
+					it.parameters.Clear();
 					it.parameters.Add("none");
 					it.parameters.Add("");
 					it.parameters.Add("");
@@ -338,8 +339,8 @@ namespace rentevex
 						}
 					}
 				}
-				control.mouselock = false;
 			}
+			control.mouselock = false;
 		}
 
 
@@ -696,7 +697,7 @@ namespace rentevex
 										evgroup.ChangeDirectory(otdn.directory + "/");
 
 										control.eventGroups.eventGroups.Add(evgroup);
-										otdn.eventGroups.Remove(evgroup);
+										((EventGroup)tsn.Parent.Tag).eventGroups.Remove(evgroup);
 										tsn.Remove();
 										treeView1.Nodes.Insert(treeView1.Nodes.Count - 1, tsn);
 									}
@@ -1145,7 +1146,8 @@ namespace rentevex
 					if (IsTree1Tree2SameCommand())
 					{
 						Command c = (Command)tn.Tag;
-						c.parameters[0] = parameter1.Text;
+						if (c.parameters.Count < 1) c.parameters.Add(parameter1.Text);
+						else c.parameters[0] = parameter1.Text;
 					}
 				}
 			}

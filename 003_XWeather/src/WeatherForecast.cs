@@ -37,8 +37,9 @@ namespace XWeather
 			// Map positions are 1-based for callers and in currentmapindex; the list index is
 			// 0-based.
 			index--;
-			if(maps.Count > 0 && index < maps.Count)
-				return (System.Drawing.Image)maps[index];
+			ArrayList list = this.maps;
+			if(list.Count > 0 && index >= 0 && index < list.Count)
+				return (System.Drawing.Image)list[index];
 			return null;
 		}
 		
@@ -484,6 +485,8 @@ namespace XWeather
 					Match dateMatch = (Match)dayMatches[i];
 					// The entry is fetched before the dayNum check moves the pointer forward, so
 					// each cell applies to the day of the most recent dayNum marker.
+					if(forecastPointer >= dailyForecasts.Count)
+						break;
 					DailyForecast day = (DailyForecast)dailyForecasts[forecastPointer];
 					string item = dateMatch.Groups[1].ToString().Trim();
 					if(item.IndexOf("dayNum") != -1)
@@ -562,8 +565,8 @@ namespace XWeather
 					}
 				}
 				
-				// Map images download on a background thread, so the maps list fills while the UI
-				// may already be reading it.
+				// Map images download on a background thread, and the maps list is replaced once
+				// they have all been tried.
 				Thread t = new Thread(new ThreadStart (this.LoadHTTPImages));
 				t.Start();
 				Console.WriteLine("d");
@@ -701,9 +704,9 @@ namespace XWeather
 				string detailedstr = new Regex("<tr class=\"titles\">(?<stuff>.*?)</table>").Match(html2).Groups[1].ToString().TrimStart();
 				this.dailyForecasts.Clear();
 				MatchCollection dayMatches = new Regex("<td>(?<outlook>.*?)</td>").Matches(detailedstr);
-				// Assumes at least ten cells: the first five are outlooks and the next five are
-				// the matching high/low cells.
-				for (int i=0;i<5;i++)
+				// The first five cells are outlooks and the next five are the matching high/low
+				// cells.
+				for (int i=0;i<5 && i+5<dayMatches.Count;i++)
 				{
 					Match m2 = (Match)dayMatches[i];
 					DailyForecast day = new DailyForecast();
@@ -823,7 +826,7 @@ namespace XWeather
 		{
 			// The map list is rebuilt in full on each update; a failed download is skipped, so
 			// later maps move up by one position.
-			maps.Clear();
+			ArrayList loaded = new ArrayList();
 			for (int i=0;i<maplocations.Count;i++)
 			{
 				try
@@ -835,13 +838,14 @@ namespace XWeather
 					request.Referer = "http://weather.yahoo.com/forecast/";
 					HttpWebResponse response = (HttpWebResponse)request.GetResponse();
 					Stream s = response.GetResponseStream();
-					this.maps.Add(System.Drawing.Image.FromStream(s));
+					loaded.Add(System.Drawing.Image.FromStream(s));
 					s.Close();
 				}
 				catch(Exception)
 				{
 				}
 			}
+			this.maps = loaded;
 		}
 		
 		public static string FixMetric(string input)

@@ -145,16 +145,16 @@ namespace XWeather
                     writer.WriteLine(update);
                 }
                 writer.WriteLine(" <forecast>");
-                writer.WriteLine("  <type>" + f.type + "</type>");
-                writer.WriteLine("  <code>" + f.code + "</code>");
+                writer.WriteLine("  <type>" + System.Security.SecurityElement.Escape(f.type) + "</type>");
+                writer.WriteLine("  <code>" + System.Security.SecurityElement.Escape(f.code) + "</code>");
                 writer.WriteLine("  <metric>" + f.metric + "</metric>");
                 writer.WriteLine("  <maps>");
                 for (int j = 0; j < f.mapurls.Count; j++)
                 {
                     RegionItem r = (RegionItem)f.mapurls[j];
                     writer.WriteLine("   <map>");
-                    writer.WriteLine("   <name>" + r.name + "</name>");
-                    writer.WriteLine("   <url>" + r.page + "</url>");
+                    writer.WriteLine("   <name>" + System.Security.SecurityElement.Escape(r.name) + "</name>");
+                    writer.WriteLine("   <url>" + System.Security.SecurityElement.Escape(r.page) + "</url>");
                     writer.WriteLine("   <enabled>" + r.enabled.ToString() + "</enabled>");
                     writer.WriteLine("   </map>");
 
@@ -206,6 +206,7 @@ namespace XWeather
             // Refreshing runs on its own thread so SetHelper returns at once. That thread loops
             // forever.
             Thread t = new Thread(new ThreadStart(Update));
+            t.IsBackground = true;
             t.Start();
 
         }
@@ -560,7 +561,10 @@ namespace XWeather
                 // The previous image is disposed before a new one is loaded, which releases its
                 // file and GDI handle.
                 if (image != null)
+                {
                     image.Dispose();
+                    image = null;
+                }
 
                 // Image files are named after imagecode under images\ in the plugin directory.
                 string file = weather.directory + "images/" + imagecode + ".png";

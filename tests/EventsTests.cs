@@ -56,6 +56,8 @@ namespace Tests
 						Cmd("command", "girder", "send event string", "year %variable>year%,payload")));
 				string menu = Path.Combine(dir, "skins/default/menu.xml");
 				File.WriteAllText(menu, File.ReadAllText(menu).Replace("<id>command:quatevio:goto screen:help</id>", "<eventid>test:threaded</eventid>"));
+				// a skin group that holds another group: looking up an event outside the skin still ends
+				File.WriteAllText(Path.Combine(dir, "skins/default/eventgroups/more.xml"), "<?xml version=\"1.0\" encoding=\"utf-8\"?><events groups=\"web\"></events>");
 			}))
 			{
 				Assert.Contains("sendplc a1 on", Log(run, "activehome.log"));

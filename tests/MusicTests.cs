@@ -80,7 +80,7 @@ namespace Tests
 					g.Clear(Color.FromArgb(200, 30, 30));
 				b.Save(album + "/folder.png", ImageFormat.Png);
 			}
-			StringBuilder db = new StringBuilder("<database><item><display>Album A</display><type>album</type><parameter>" + album + "</parameter><coverart>" + album + "/folder.png</coverart><information><albumname>Album A</albumname><artist>Artist A</artist></information><subitems>");
+			StringBuilder db = new StringBuilder("<database><item><display>Album A</display><type>album</type><parameter>" + album + "</parameter><coverart>" + album + "/folder.png</coverart><information><albumname>Album A</albumname><artist>Artist A</artist></information><subitems><!-- the album's tracks -->");
 			byte[] frame = new byte[417];
 			frame[0] = 0xFF; frame[1] = 0xFB; frame[2] = 0x90; frame[3] = 0x44;
 			for (int i = 0; i < Tracks.Length; i++)
@@ -101,7 +101,7 @@ namespace Tests
 		const string Winamp = "<audioplayer>Winamp/winamp.exe</audioplayer>";
 
 		// Job 10: an album played from the library runs on the stand-in player, goes on by itself at the end of a
-		// track, and shows on the now-playing screen; volume, next and m3u down act on the queue.
+		// track, and shows on the now-playing screen; volume, next, m3u down and m3u delete act on the queue.
 		[Fact]
 		public void PlaysAnAlbumAndShowsItsProgress()
 		{
@@ -135,6 +135,12 @@ namespace Tests
 				run.Click(At(40, 138));
 				Assert.Equal(new ArrayList { album + Tracks[0], album + Tracks[2], album + Tracks[1] }, zone.GetPlaylist());
 				Assert.Equal(1, zone.GetPlaylistPosition());
+				Assert.Equal(album + Tracks[1], zone.GetNextToPlay());
+
+				// deleting the track playing leaves the one after it to play next
+				run.Click(run.SkinPoint("playlists", "M3U delete"));
+				run.Click(At(40, 138));
+				Assert.Equal(new ArrayList { album + Tracks[0], album + Tracks[1] }, zone.GetPlaylist());
 				Assert.Equal(album + Tracks[1], zone.GetNextToPlay());
 			}
 		}

@@ -31,14 +31,15 @@ namespace Tests
 			get { return Dns.Resolve(Dns.GetHostName()).AddressList[0].ToString(); }
 		}
 
-		/// <summary>A GET to the program's web server as a browser sends it, with the Basic login (empty user name).</summary>
-		static int Get(string path, string password, out byte[] body)
+		/// <summary>A GET to the program's web server as a browser sends it, with the Basic login (empty user name);
+		/// without host, as an HTTP/1.0 client that sends no Host line.</summary>
+		static int Get(string path, string password, out byte[] body, bool host = true)
 		{
 			using (TcpClient client = new TcpClient(Address, 8002))
 			{
 				NetworkStream s = client.GetStream();
 				s.ReadTimeout = 30000;
-				byte[] request = Encoding.ASCII.GetBytes("GET " + path + " HTTP/1.1\r\nHost: " + Address + ":8002\r\nAuthorization: Basic "
+				byte[] request = Encoding.ASCII.GetBytes("GET " + path + (host ? " HTTP/1.1\r\nHost: " + Address + ":8002" : " HTTP/1.0") + "\r\nAuthorization: Basic "
 					+ Convert.ToBase64String(Encoding.ASCII.GetBytes(":" + password)) + "\r\n\r\n");
 				s.Write(request, 0, request.Length);
 				MemoryStream ms = new MemoryStream();
@@ -135,8 +136,9 @@ namespace Tests
 			}
 		}
 
-		// The login rule and the file requests: a wrong password gets 401 and clicks nothing; a missing
-		// PocketPC or PC file gets an empty reply and the connection goes on serving.
+		// The login rule and the file requests: a wrong password gets 401 and clicks nothing; a request without a
+		// Host line is answered and the server goes on serving; a missing PocketPC or PC file gets an empty reply
+		// and the connection goes on serving.
 		[Fact]
 		public void WrongLoginIsRefusedAndMissingFilesGetAnEmptyReply()
 		{
@@ -144,6 +146,7 @@ namespace Tests
 			{
 				byte[] body;
 				Assert.Equal(401, Get("/", "", out body));
+				Assert.Equal(200, Get("/", "quatevio123", out body, false));
 				Bitmap menu = WebScreen();
 				Point tv = ClientPoint(run, "TV Guide", 640, 480);
 				Assert.Equal(401, Get("/map?" + tv.X + "," + tv.Y, "wrong", out body));

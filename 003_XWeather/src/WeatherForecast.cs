@@ -174,10 +174,12 @@ namespace XWeather
 			
 			try
 			{
-				// The old image is disposed even when the new file is missing, so the reference
-				// can point at a disposed image.
+				// The old image is disposed and dropped even when the new file is missing.
 				if(this.image != null)
+				{
 					this.image.Dispose();
+					this.image = null;
+				}
 				
 				string filename = weather.directory + "images/" + imagecode + ".png";
 				if(File.Exists(filename))

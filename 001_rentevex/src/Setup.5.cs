@@ -14,8 +14,8 @@ namespace rentevex
 		{
 			restart = true;
 			
-			string skinName = (string)comboBox3.Items[comboBox3.SelectedIndex];
-			control.xlobbyobj.skinName = skinName;
+			if(comboBox3.SelectedIndex >= 0)
+				control.xlobbyobj.skinName = (string)comboBox3.Items[comboBox3.SelectedIndex];
 			
 			string currentresolution = textBox27.Text + "x" + textBox42.Text;
 			Rectangle rect = control.GetScreenResolution();

@@ -588,11 +588,11 @@ namespace rentevex
 		{
 			ArrayList delList = new ArrayList();
 			ArrayList checkedParameters = new ArrayList();
-			ArrayList aBigFatFuckList = new ArrayList();
-			AddToList(categoryObjects, aBigFatFuckList);
-			for(int t = 0; t < aBigFatFuckList.Count;t++)
+			ArrayList entireList = new ArrayList();
+			AddToList(categoryObjects, entireList);
+			for(int t = 0; t < entireList.Count;t++)
 			{
-				CategoryObject co = (CategoryObject)aBigFatFuckList[t];
+				CategoryObject co = (CategoryObject)entireList[t];
 				bool exists = false;
 				bool isFolder = false;
 				string param = co.parameter;

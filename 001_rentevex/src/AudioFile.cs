@@ -439,11 +439,8 @@ public class AudioFile
             oFileStream.Read(dataheaderflags, 0, 1);
 
             long len = oFileStream.Length;
-            bool foundid31 = false;
             if (strData.Substring(0, 3) == "TAG")
             {
-                foundid31 = true;
-
                 if (!strTag.StartsWith("ID3"))
                     oFileStream.Close(); // only close if a ID3v2 tag is not found
 

@@ -594,7 +594,6 @@ namespace rentevex
 			{
 				CategoryObject co = (CategoryObject)entireList[t];
 				bool exists = false;
-				bool isFolder = false;
 				string param = co.parameter;
 				string uppercoparam = param.ToUpper();
 				for(int x = 0; x < filesToImport.Count;x++)

@@ -272,7 +272,6 @@ namespace rentevex {
         protected override void OnPaint(System.Windows.Forms.PaintEventArgs e) {
             Graphics g;
             Console.WriteLine("X:" + e.ClipRectangle.X + " Y:" + e.ClipRectangle.Y + " W:" + e.ClipRectangle.Width + " H:" + e.ClipRectangle.Height);
-            bool background = false;
             g = e.Graphics;
             g.SmoothingMode = SmoothingMode.AntiAlias;
             g.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAlias;

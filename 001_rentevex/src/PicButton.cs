@@ -627,7 +627,6 @@ namespace rentevex
             // drawing no matter what its id is.
             if (name == "position-status")
             {
-                System.Drawing.Font ft = font.GetThemeFont();
                 string text = c.status;
                 c.gdiDraw.DrawStringShadowMaxWidthMuliLine(g, text, this);                
                 You_Are_READY = false;

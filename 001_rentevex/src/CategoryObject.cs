@@ -179,7 +179,7 @@ namespace rentevex
 			bool foundtracknummber = false;
 			for(int t = 0; t < matchs.Count;t++)
 			{
-				System.Text.RegularExpressions.Match M = (System.Text.RegularExpressions.Match)matchs[t];
+				System.Text.RegularExpressions.Match M = matchs[t];
 				if (M.Success)
 				{
 					if (M.Value.Length > 0)

@@ -512,7 +512,7 @@ public class DatabaseImport
 					for(int i=0;i<dis.Length;i++)
 					{
 						DirectoryInfo ditmp = dis[i];
-						if(IsMatch(ditmp.Name,(String)co.display) == true)
+						if(IsMatch(ditmp.Name,co.display) == true)
 						{
 							co.coverArtFile = GetCoverArt(ditmp.FullName);
 							co.CloseImageStream();

@@ -37,7 +37,7 @@ namespace rentevex {
         private void textBox1_LostFocus(object sender, EventArgs e) {
             IntPtr wHndl = Win32Support.GetForegroundWindow();
             System.Text.StringBuilder str = new System.Text.StringBuilder(1024);
-            GdiScreenForm.GetWindowText(wHndl, str, (int)str.Capacity);
+            GdiScreenForm.GetWindowText(wHndl, str, str.Capacity);
             string strTitle = str.ToString();
             if (strTitle == "WindowsFormsParkingWindow") {
                 FocusTB();

@@ -162,7 +162,7 @@ namespace rentevex
 
 		private void socketSendBytes(byte[] ba, Socket sock)
 		{
-			byte[] bufsize = BitConverter.GetBytes((int)ba.Length);
+			byte[] bufsize = BitConverter.GetBytes(ba.Length);
 			MemoryStream ms = new MemoryStream();
 			ms.Write(bufsize,0,bufsize.Length);
 			ms.Write(ba,0,ba.Length);

@@ -153,16 +153,16 @@ namespace rentevex
 				string[] sps = current.Split(':');
 				if(sps.Length > 2)
 				{
-					string field = (string)sps[0];
-					string matchFor = (string)sps[1];
-					string matchTo = (string)sps[2];
+					string field = sps[0];
+					string matchFor = sps[1];
+					string matchTo = sps[2];
 
 					string addTo = GetData(field);
 
 					string[] sps2 = matchTo.Split(',');
 					for(int j=0;j<sps2.Length;j++)
 					{
-						string matchVal = (string)sps2[j];
+						string matchVal = sps2[j];
 						if(addTo.IndexOf(matchFor) != -1)
 						{
 							string test = addTo;
@@ -230,9 +230,9 @@ namespace rentevex
 				GetInfo();
 			}
 
-			string imageurl = (string)GetData("thumbnail");
+			string imageurl = GetData("thumbnail");
 			if(imageurl == "")
-				imageurl = (string)GetData("coverart");
+				imageurl = GetData("coverart");
 
 			if(imageurl != "" && imagems == null)
 			{
@@ -250,9 +250,9 @@ namespace rentevex
 
 			spider.control.spiders.status = "Downloading Cover";
 
-			string imageurl = (string)GetData("thumbnail");
+			string imageurl = GetData("thumbnail");
 			if(imageurl == "")
-				imageurl = (string)GetData("coverart");
+				imageurl = GetData("coverart");
 
 			try 
 			{
@@ -442,7 +442,7 @@ namespace rentevex
 			spider.control.spiders.status = "Downloading Info";
 
 			loaded = true;
-			string page = (string)Spider.getHtml(url, "");
+			string page = Spider.getHtml(url, "");
 			page = page.Replace("\n", "");
 			for(int i=0;i<spider.regexes.Count;i++)
 			{

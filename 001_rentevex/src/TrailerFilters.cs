@@ -110,7 +110,7 @@ namespace rentevex
 							for (int q=0;q<GenreTypes.Length;q++)
 							{
 								string GenreType=GenreTypes[q];	
-								canplay=CanPlayTrailer(GenreType,(string)TrailerGenre);
+								canplay=CanPlayTrailer(GenreType,TrailerGenre);
 
 								if (canplay)
 								{	

@@ -1172,7 +1172,7 @@ namespace rentevex
 			string function = "";
 			if (treeView2.SelectedNode != null)
 			{
-				TreeNode t2 = (TreeNode)treeView2.SelectedNode;
+				TreeNode t2 = treeView2.SelectedNode;
 				if (t2.Tag != null)
 				{
 					TreeCommand c = (TreeCommand)t2.Tag;

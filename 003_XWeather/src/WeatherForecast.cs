@@ -251,7 +251,7 @@ namespace XWeather
 			ArrayList m2Urls = new ArrayList();
 			for (int i=0;i<m2.Count;i++)
 			{
-				Match m = (Match)m2[i];
+				Match m = m2[i];
 				RegionItem item = new RegionItem();
 				
 				string x = m.Groups[1].ToString().Trim();
@@ -406,7 +406,7 @@ namespace XWeather
 				
 				for (int i=0;i<dayMatches.Count;i++)
 				{
-					Match m2 = (Match)dayMatches[i];
+					Match m2 = dayMatches[i];
 					string outlook = m2.Groups[1].ToString().Trim();
 					outlook = outlook.Replace("&nbsp;","");
 					
@@ -484,7 +484,7 @@ namespace XWeather
 				bool first = true;
 				for (int i=0;i<dayMatches.Count;i++)
 				{
-					Match dateMatch = (Match)dayMatches[i];
+					Match dateMatch = dayMatches[i];
 					// The entry is fetched before the dayNum check moves the pointer forward, so
 					// each cell applies to the day of the most recent dayNum marker.
 					if(forecastPointer >= dailyForecasts.Count)
@@ -550,7 +550,7 @@ namespace XWeather
 					maplocations.Clear();
 					for (int i=0;i<maps.Count;i++)
 					{
-						Match map = (Match)maps[i];
+						Match map = maps[i];
 						string mapurl = map.Groups[1].ToString().Trim();
 						mapurl = mapurl.Replace(".html","");
 						mapurl = "http://weather.yahoo.com/images/" + mapurl + ".jpg";
@@ -710,14 +710,14 @@ namespace XWeather
 				// cells.
 				for (int i=0;i<5 && i+5<dayMatches.Count;i++)
 				{
-					Match m2 = (Match)dayMatches[i];
+					Match m2 = dayMatches[i];
 					DailyForecast day = new DailyForecast();
 					
 					string outlook = m2.Groups[1].ToString().Trim();
 					outlook = outlook.Replace("&nbsp;","");
 					day.outlook = outlook;
 					
-					Match m3 = (Match)dayMatches[i+5];
+					Match m3 = dayMatches[i+5];
 					string highlow = m3.Groups[1].ToString().Trim();
 					
 					day.high = new Regex("High:(?<high>.*?)</strong>").Match(highlow).Groups[1].ToString().Trim();
@@ -743,7 +743,7 @@ namespace XWeather
 				bool startedNow = false;
 				for (int i=0;i<dayMatches.Count;i++)
 				{
-					Match thatday = (Match)dayMatches[i];
+					Match thatday = dayMatches[i];
 					string dayi = thatday.Groups[1].ToString().Trim();
 					
 					if( (dayi.IndexOf("night") != -1) && (dayi.IndexOf(":") != -1) )
@@ -793,7 +793,7 @@ namespace XWeather
 				dayMatches = new Regex("<td><div style=.background.image.url.*?weather/gr/(?<stuff>.*?)s.png").Matches(html2);
 				for (int i=0;i<dayMatches.Count;i++)
 				{
-					Match thatday = (Match)dayMatches[i];
+					Match thatday = dayMatches[i];
 					if(i < this.dailyForecasts.Count)
 					{
 						DailyForecast day = (DailyForecast)this.dailyForecasts[i];
@@ -807,7 +807,7 @@ namespace XWeather
 				maplocations.Clear();
 				for (int i=0;i<maps.Count;i++)
 				{
-					Match map = (Match)maps[i];
+					Match map = maps[i];
 					string mapurl = map.Groups[1].ToString().Trim();
 					mapurl = mapurl.Replace(".html","");
 					mapurl = "http://weather.yahoo.com/images/" + mapurl + ".jpg";
@@ -878,7 +878,7 @@ namespace XWeather
 			MatchCollection matches = new Regex("-(?<stuff>\\d+).to.-(?<stuff2>\\d+)F").Matches(input);
 			for(int i = 0;i < matches.Count;i++)
 			{
-				Match m = (Match)matches[i];
+				Match m = matches[i];
 				string temp1 = m.Groups[1].ToString().Trim();
 				string temp2 = m.Groups[2].ToString().Trim();
 				int temp1n; int temp2n;
@@ -895,7 +895,7 @@ namespace XWeather
 			matches = new Regex("(?<stuff>\\d+)F").Matches(input);
 			for(int i = 0;i < matches.Count;i++)
 			{
-				Match m = (Match)matches[i];
+				Match m = matches[i];
 				string temp1 = m.Groups[1].ToString().Trim();
 				int temp1n;
 				if(int.TryParse(temp1, out temp1n))
@@ -911,7 +911,7 @@ namespace XWeather
 			matches = new Regex("(?<stuff>\\d+).to.(?<stuff2>\\d+).mph").Matches(input);
 			for(int i = 0;i < matches.Count;i++)
 			{
-				Match m = (Match)matches[i];
+				Match m = matches[i];
 				string temp1 = m.Groups[1].ToString().Trim();
 				string temp2 = m.Groups[2].ToString().Trim();
 				int temp1n; int temp2n;

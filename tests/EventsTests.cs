@@ -41,7 +41,7 @@ namespace Tests
 			File.WriteAllText(settings, File.ReadAllText(settings).Replace("<startUpScreen>menu</startUpScreen>", "<startUpScreen>" + screen + "</startUpScreen>"));
 		}
 
-		// Job 4: an event:startup event runs at the start (X10 action recorded); a picbutton event (the menu's
+		// An event:startup event runs at the start (X10 action recorded); a picbutton event (the menu's
 		// Help button given an eventid) runs its commands on a thread of its own, %variables% filled in.
 		[Fact]
 		public void StartupAndButtonEventsRunTheirCommands()
@@ -66,7 +66,7 @@ namespace Tests
 			}
 		}
 
-		// Job 17: the os commands from skin buttons on a file-explorer screen: rename the selected file to the
+		// The os commands from skin buttons on a file-explorer screen: rename the selected file to the
 		// typed name, delete it, kill a process by its path, execute a file, send a message to a window (the
 		// program's own, whose send-message trigger runs a Girder event), eject, shut down (recorded).
 		[Fact]
@@ -126,7 +126,7 @@ namespace Tests
 			}
 		}
 
-		// Job 18: the web screen holds the browser in its button's place and takes the browser commands. Mono has
+		// The web screen holds the browser in its button's place and takes the browser commands. Mono has
 		// no browser engine here (see README): no page is shown, the commands change nothing on screen, and
 		// "refresh all browsers" is left out (Navigate(null) throws, which ends Mono's message loop).
 		[Fact]
@@ -147,7 +147,7 @@ namespace Tests
 			}
 		}
 
-		// Job 24: WMI can't report a disc here (see README), so a disc is handed to SetCD as the disc monitor
+		// WMI can't report a disc here (see README), so a disc is handed to SetCD as the disc monitor
 		// does: its tracks become the audio CD and the media type's event from mediatypes.xml runs.
 		[Fact]
 		public void InsertedDiscRunsItsMediaTypeEvent()
@@ -179,7 +179,7 @@ namespace Tests
 			}
 		}
 
-		// Job 25: the menu's Exit runs the event:exit event and ends the program; the settings file stays.
+		// The menu's Exit runs the event:exit event and ends the program; the settings file stays.
 		[Fact]
 		public void ExitRunsTheExitEventAndEnds()
 		{

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Tests
 {
-	/// <summary>Jobs 5-9: the media library on media files made here.</summary>
+	/// <summary>The media library on media files made here.</summary>
 	public class MediaTests : IDisposable
 	{
 		readonly string Media = Path.Combine(Path.GetTempPath(), "rentevex-media-" + Guid.NewGuid().ToString("N"));
@@ -165,7 +165,7 @@ namespace Tests
 
 		void Press(ProgramRun run, string screen, string text) { run.Click(run.SkinPoint(screen, text, 0.5)); }
 
-		// Job 5: the music, pictures and movies screens' Refresh run the import on the user's folders; an RSS feed becomes a database.
+		// The music, pictures and movies screens' Refresh run the import on the user's folders; an RSS feed becomes a database.
 		[Fact]
 		public void ImportsMusicPicturesAndMoviesFromTheirFolders()
 		{
@@ -225,7 +225,7 @@ namespace Tests
 				new string[] { rss.dbname, first.display, first.GetStringSetting("link"), first.coverArtFile, first.GetStringSetting("description") });
 		}
 
-		// Job 6: the movies grid shows covers by pages, the ABC overlay jumps, a selected item shows its still, web covers load.
+		// The movies grid shows covers by pages, the ABC overlay jumps, a selected item shows its still, web covers load.
 		[Fact]
 		public void BrowsesCoversPagesAbcStillsAndWebCovers()
 		{
@@ -263,7 +263,7 @@ namespace Tests
 			}
 		}
 
-		// Job 7: sort by genre, filter by genre, custom search, set and unset an item's variable; the database file follows.
+		// Sort by genre, filter by genre, custom search, set and unset an item's variable; the database file follows.
 		[Fact]
 		public void SortsSearchesAndEditsItemVariables()
 		{
@@ -296,7 +296,7 @@ namespace Tests
 			}
 		}
 
-		// Job 8: a click on a movie starts the program types.xml maps to it; the start event fills the video playlist
+		// A click on a movie starts the program types.xml maps to it; the start event fills the video playlist
 		// with a trailer chosen by trailerfilters.xml for the movie's genre, and the end event runs when the player ends.
 		[Fact]
 		public void PlaysWithTheMappedProgramEventsAndTrailers()
@@ -334,7 +334,7 @@ namespace Tests
 			}
 		}
 
-		// Job 9: a spider definition searches the stand-in site for the selected movie, saves its cover beside the
+		// A spider definition searches the stand-in site for the selected movie, saves its cover beside the
 		// movie file (CategoryEditor.GetSaveToPath) and its information into the database.
 		[Fact]
 		public void SpiderFindsSavesCoverAndInfo()

@@ -15,7 +15,7 @@ using Xunit;
 namespace Tests
 {
 	/// <summary>
-	/// Jobs 10-12: music through the stand-in player, playlists, zones, master and client. The zones' state is read
+	/// Music through the stand-in player, playlists, zones, master and client. The zones' state is read
 	/// as an XNet master reads it: through the PlayListControl each zone publishes on the remoting port 8001.
 	/// </summary>
 	public class MusicTests
@@ -100,7 +100,7 @@ namespace Tests
 
 		const string Winamp = "<audioplayer>Winamp/winamp.exe</audioplayer>";
 
-		// Job 10: an album played from the library runs on the stand-in player, goes on by itself at the end of a
+		// An album played from the library runs on the stand-in player, goes on by itself at the end of a
 		// track, and shows on the now-playing screen; volume, next, m3u down and m3u delete act on the queue.
 		[Fact]
 		public void PlaysAnAlbumAndShowsItsProgress()
@@ -145,7 +145,7 @@ namespace Tests
 			}
 		}
 
-		// Job 11: playlists/*.pls and *.m3u are loaded at start (every PLS entry, M3U lines relative to the library
+		// The files playlists/*.pls and *.m3u are loaded at start (every PLS entry, M3U lines relative to the library
 		// found in it); a queue from a saved list is saved back in that list's own format.
 		[Fact]
 		public void LoadsPlaylistsAndSavesTheQueueInTheirFormat()
@@ -180,7 +180,7 @@ namespace Tests
 			}
 		}
 
-		// Job 12 (zones): a second audio player makes a second zone with a player of its own.
+		// Zones: a second audio player makes a second zone with a player of its own.
 		[Fact]
 		public void ASecondPlayerMakesASecondZone()
 		{
@@ -212,7 +212,7 @@ namespace Tests
 			return script;
 		}
 
-		// Job 12 (master and client): a second computer connects to the master started at its start; the master
+		// Master and client: a second computer connects to the master started at its start; the master
 		// sees its zone and plays on it; the client's exit takes it off the master.
 		[HostsFact]
 		public void AClientsZoneAppearsOnTheMasterUntilItExits()

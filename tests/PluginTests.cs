@@ -37,7 +37,7 @@ namespace Tests
 			return Math.Abs(c.R - r) < 40 && Math.Abs(c.G - g) < 40 && Math.Abs(c.B - b) < 40;
 		}
 
-		// Jobs 14 and 15 from the program's start: the weather plugin is loaded from plugins/xweather/, gets its
+		// From the program's start: the weather plugin is loaded from plugins/xweather/, gets its
 		// helper, reads its forecasts through the web stand-in and the weather screen shows the plugin's image
 		// (the sun of the first city's icon); the skin's "Next city" button runs the plugin's command.
 		[Fact]
@@ -58,7 +58,7 @@ namespace Tests
 			Directory.Delete(site, true);
 		}
 
-		// Job 15 through the plugin's classes: the settings dialog's way to a location through the region lists,
+		// Through the plugin's classes: the settings dialog's way to a location through the region lists,
 		// its maps, both kinds of forecast pages (Celsius, days on consecutive dates), forecasts.xml saved and read.
 		[Fact]
 		public void WeatherForecastsComeFromTheSitesAndAreSaved()
@@ -111,7 +111,7 @@ namespace Tests
 			}
 		}
 
-		// Job 16 from the program's start: the IR stand-in (an IR-TL plugin in a subfolder of plugins/) reports a
+		// From the program's start: the IR stand-in (an IR-TL plugin in a subfolder of plugins/) reports a
 		// code; the event whose trigger is that code's device command runs and transmits another command of the
 		// device (recorded by the stand-in); a repeat within the device's anti-repeat time is dropped.
 		[Fact]

@@ -103,7 +103,7 @@ namespace Tests
 			return differ / (double)all;
 		}
 
-		// Job 19: a browser and a PocketPC socket client each see the menu on a screen of their own and click
+		// A browser and a PocketPC socket client each see the menu on a screen of their own and click
 		// into another screen, while the program's own screen stays on the menu.
 		[Fact]
 		public void RemoteClientsSeeAndClickTheirOwnScreens()
@@ -168,7 +168,7 @@ namespace Tests
 			}
 		}
 
-		// Job 20: playing an album from the library uploads its cover and track to the now-playing site once
+		// Playing an album from the library uploads its cover and track to the now-playing site once
 		// the program's monitor sees the playing item change (it looks once a minute).
 		[Fact]
 		public void PlayingAnAlbumUploadsCoverAndTrack()

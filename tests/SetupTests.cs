@@ -85,7 +85,7 @@ namespace Tests
 			Assert.True(done(), "the click at " + p + " took effect");
 		}
 
-		// Job 21: a theme picked and a user name typed in Setup are saved when the dialog is closed, and the next start
+		// A theme picked and a user name typed in Setup are saved when the dialog is closed, and the next start
 		// reads them: its menu is drawn in the picked theme.
 		[Fact]
 		public void SettingChangedInSetupIsSavedAndReadAtTheNextStart()
@@ -116,7 +116,7 @@ namespace Tests
 			}
 		}
 
-		// Job 22: the update list at updates.example shows the plugin newer than the local copy, Download fetches and
+		// The update list at updates.example shows the plugin newer than the local copy, Download fetches and
 		// unzips it into downloads/, Install runs xupdate.exe, which moves it into plugins/ and starts the program again;
 		// the next check shows the item as up to date.
 		[Fact]

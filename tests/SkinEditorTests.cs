@@ -18,7 +18,7 @@ namespace Tests
 				return b.GetPixel(x, y).ToArgb();
 		}
 
-		// Job 23: the menu's "Edit skin" opens the editor; a button is moved with an arrow key, one is added from the
+		// The menu's "Edit skin" opens the editor; a button is moved with an arrow key, one is added from the
 		// image library and given a text, Ctrl+S saves menu.xml, and the next start shows the saved screen.
 		[Fact]
 		public void EditsAndSavesTheMenuScreen()

@@ -17,7 +17,7 @@ namespace Tests
 			return differ / (double)all;
 		}
 
-		// Jobs 1 and 2: the program starts on the shipped skin's menu, a menu button opens its screen, Esc comes back.
+		// The program starts on the shipped skin's menu, a menu button opens its screen, Esc comes back.
 		[Fact]
 		public void StartsOnTheMenuAndOpensAScreen()
 		{
@@ -37,7 +37,7 @@ namespace Tests
 			}
 		}
 
-		// Job 3: a skin button's "play sound resource" plays the wave file of the skin's sound resource it names
+		// A skin button's "play sound resource" plays the wave file of the skin's sound resource it names
 		// (resources/sounds.xml); a name the skin has no resource for plays nothing.
 		[Fact]
 		public void PlaySoundResourcePlaysTheNamedSkinSound()

@@ -36,7 +36,7 @@ namespace Tests
 			return titles;
 		}
 
-		// Job 13: an XMLTV file read as the program reads xmltv/*.xml, kept in its .dat cache, seen through the
+		// An XMLTV file read as the program reads xmltv/*.xml, kept in its .dat cache, seen through the
 		// plugin interfaces, and the programmes a guide window shows, at the local hour of their zoned times.
 		[Fact]
 		public void ListingFromXmltvShowsProgrammesAtLocalTimes()

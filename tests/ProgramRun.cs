@@ -33,7 +33,7 @@ namespace Tests
 			get
 			{
 				string config = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/')).Parent.Name;
-				return Path.Combine(RepoDir, "001_rentevex/bin/" + config + "/net48");
+				return Path.Combine(RepoDir, "rentevex/bin/" + config + "/net48");
 			}
 		}
 

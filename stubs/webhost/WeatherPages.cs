@@ -1,5 +1,5 @@
 // Stand-in for the weather sites the XWeather plugin reads (weather.yahoo.com and www.weather.com, see
-// 003_XWeather/src/WeatherForecast.cs): region lists, forecast pages (yahoo "old" and weather.com "new"
+// XWeather/src/WeatherForecast.cs): region lists, forecast pages (yahoo "old" and weather.com "new"
 // kind, Fahrenheit and the yahoo _c Celsius page), map pages and map images, all built from the
 // locations in <root>/weather.txt in the form the plugin's regular expressions read.
 using System;

@@ -60,10 +60,10 @@ namespace rentevex
 				
 					if(clientsock.Connected)
 					{
-						Thread t = new Thread(new ThreadStart(listenclient));
+						Thread t = new Thread(new ParameterizedThreadStart(listenclient));
 						t.Name="client:"+a;
 						a++;
-						t.Start();
+						t.Start(clientsock);
 					}
 				}
 			}
@@ -78,11 +78,11 @@ namespace rentevex
 			}
 		}
 
-		private void listenclient()
+		private void listenclient(object client)
 		{
 			ClientState cs = null;
 			Console.WriteLine("connect");
-			Socket s = clientsock;
+			Socket s = (Socket)client;
 			string received="";
 
 			try

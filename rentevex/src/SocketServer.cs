@@ -176,10 +176,12 @@ namespace rentevex
 			if(received.StartsWith("file:"))
 			{
 				string filename = received.Replace("file:","");
-				string file = filename;
+				// only files inside the program's folder are served
+				string folder = Path.GetFullPath(Control.GetCurrentDirectory()) + Path.DirectorySeparatorChar;
+				string file = Path.GetFullPath(Path.Combine(folder, filename));
 				System.Console.WriteLine(file);
 				FileStream read = null;
-				if(File.Exists(file))
+				if(file.StartsWith(folder) && File.Exists(file))
 				{
 					read = File.OpenRead(file);
 
@@ -317,10 +319,11 @@ namespace rentevex
 					string[] skinImg = received.Split(':');
 					string skin = skinImg[0];
 					string img = skinImg[1];
-					string filename = Control.GetCurrentDirectory() + "/pocketpc/skins/"+skin+"/"+img;
+					string folder = Path.GetFullPath(Control.GetCurrentDirectory() + "/pocketpc/skins/");
+					string filename = Path.GetFullPath(folder + skin+"/"+img);
 					System.Console.WriteLine(filename);
 					FileStream read = null;
-					if(File.Exists(filename))
+					if(filename.StartsWith(folder) && File.Exists(filename))
 					{
 						read = File.OpenRead(filename);
 					}

@@ -145,7 +145,10 @@ public class AudioFile
             byte[] bytedata = DeCompress(btr);
             int bb0 = (int)bytedata[0];
             Encoding encode = GetEncoding(bb0);
-            string ddd = encode.GetString(bytedata, 1, bytedata.Length - 1);
+            // UTF-16 text starts with its byte order mark
+            if (bb0 == 1 && bytedata.Length > 2 && bytedata[1] == 0xFE && bytedata[2] == 0xFF)
+                encode = Encoding.BigEndianUnicode;
+            string ddd = encode.GetString(bytedata, 1, bytedata.Length - 1).TrimStart('\uFEFF');
             if (ddd.EndsWith("\0"))
                 ddd = ddd.Replace("\0", "");
             return ddd;
@@ -163,7 +166,10 @@ public class AudioFile
             {
                 byte[] btr = new byte[len2];
                 oFileStream.Read(btr, 0, len2);
-                ddd = encode.GetString(btr, 0, btr.Length);
+                // UTF-16 text starts with its byte order mark
+                if (bb0 == 1 && len2 > 1 && btr[0] == 0xFE && btr[1] == 0xFF)
+                    encode = Encoding.BigEndianUnicode;
+                ddd = encode.GetString(btr, 0, btr.Length).TrimStart('\uFEFF');
 
                 int idx = ddd.IndexOf("\0");
                 if (idx != -1)
@@ -281,6 +287,7 @@ public class AudioFile
                     setAlubumInfoByPath(filename);
             }
         }
+        oFileStream1.Close();
     }
 
     public void readWMATags()
@@ -323,6 +330,14 @@ public class AudioFile
         shell = null;
     }
 
+    // A comment's key follows its 4-byte little-endian length, whose last byte is 0 below 16 MB,
+    // so a key is not found inside a longer one (ARTIST= inside ALBUMARTIST=).
+    private static int IndexOfKey(string data, string key)
+    {
+        int index = data.IndexOf("\0" + key);
+        return index == -1 ? -1 : index + 1;
+    }
+
     public void readVorbis()
     {
         FileStream oFileStream1;
@@ -341,7 +356,7 @@ public class AudioFile
                 bool taginfofound = false;
 
                 string tag = "TITLE=";
-                int indt = upperData.IndexOf(tag);
+                int indt = IndexOfKey(upperData, tag);
                 int taglen;
                 if (indt != -1)
                 {
@@ -351,7 +366,7 @@ public class AudioFile
                 }
 
                 tag = "ALBUM=";
-                indt = upperData.IndexOf(tag);
+                indt = IndexOfKey(upperData, tag);
                 if (indt != -1)
                 {
                     taglen = System.BitConverter.ToInt32(dataArray, indt - 4);
@@ -360,7 +375,7 @@ public class AudioFile
                 }
 
                 tag = "ARTIST=";
-                indt = upperData.IndexOf(tag);
+                indt = IndexOfKey(upperData, tag);
                 if (indt != -1)
                 {
                     taglen = System.BitConverter.ToInt32(dataArray, indt - 4);
@@ -369,7 +384,7 @@ public class AudioFile
                 }
 
                 tag = "GENRE=";
-                indt = upperData.IndexOf(tag);
+                indt = IndexOfKey(upperData, tag);
                 if (indt != -1)
                 {
                     taglen = System.BitConverter.ToInt32(dataArray, indt - 4);
@@ -378,7 +393,7 @@ public class AudioFile
                 }
 
                 tag = "DATE=";
-                indt = upperData.IndexOf(tag);
+                indt = IndexOfKey(upperData, tag);
                 if (indt != -1)
                 {
                     taglen = System.BitConverter.ToInt32(dataArray, indt - 4);
@@ -387,7 +402,7 @@ public class AudioFile
                 }
 
                 tag = "TRACKNUMBER=";
-                indt = upperData.IndexOf(tag);
+                indt = IndexOfKey(upperData, tag);
                 if (indt != -1)
                 {
                     taglen = System.BitConverter.ToInt32(dataArray, indt - 4);
@@ -549,7 +564,8 @@ public class AudioFile
                         oFileStream.Seek(newstart + 10, SeekOrigin.Begin);
                         try
                         {
-                            jumpsize = Convert.ToInt32((uint)dataSize[0] << 24 | (uint)dataSize[1] << 16 | (uint)dataSize[2] << 8 | (uint)dataSize[3]);
+                            // ID3v2.4 frame sizes are synchsafe, 7 bits a byte
+                            jumpsize = ss == "4" ? (dataSize[0] << 21 | dataSize[1] << 14 | dataSize[2] << 7 | dataSize[3]) : Convert.ToInt32((uint)dataSize[0] << 24 | (uint)dataSize[1] << 16 | (uint)dataSize[2] << 8 | (uint)dataSize[3]);
                         }
                         catch (Exception e11)
                         {
@@ -684,7 +700,7 @@ public class AudioFile
                                                                     else
                                                                         if (headerType == "APIC")
                                                                         {
-                                                                            jumpsize = Convert.ToInt32((uint)dataSize[0] << 24 | (uint)dataSize[1] << 16 | (uint)dataSize[2] << 8 | (uint)dataSize[3]);
+                                                                            jumpsize = ss == "4" ? (dataSize[0] << 21 | dataSize[1] << 14 | dataSize[2] << 7 | dataSize[3]) : Convert.ToInt32((uint)dataSize[0] << 24 | (uint)dataSize[1] << 16 | (uint)dataSize[2] << 8 | (uint)dataSize[3]);
                                                                             int picturelen = (int)Math.Min(jumpsize, Math.Max(0, oFileStream.Length - oFileStream.Position));
                                                                             byte[] dataArrayx = new byte[picturelen];
                                                                             oFileStream.Read(dataArrayx, 0, picturelen);

@@ -206,9 +206,11 @@ namespace XWeather
 			try
 			{
 				System.IO.FileStream stream = new FileStream(filename, FileMode.Open, FileAccess.Read);
-				// GDI+ images loaded from a stream generally need that stream to stay open; this
-				// one closes it right after loading.
-				System.Drawing.Image image = System.Drawing.Image.FromStream(stream);
+				// GDI+ reads the stream for as long as the image lives, so it is given a copy that
+				// stays open.
+				MemoryStream copy = new MemoryStream();
+				stream.CopyTo(copy);
+				System.Drawing.Image image = System.Drawing.Image.FromStream(copy);
 				
 				stream.Close();
 				return image;
@@ -840,7 +842,9 @@ namespace XWeather
 					request.Referer = "http://weather.yahoo.com/forecast/";
 					HttpWebResponse response = (HttpWebResponse)request.GetResponse();
 					Stream s = response.GetResponseStream();
-					loaded.Add(System.Drawing.Image.FromStream(s));
+					MemoryStream copy = new MemoryStream();
+					s.CopyTo(copy);
+					loaded.Add(System.Drawing.Image.FromStream(copy));
 					s.Close();
 				}
 				catch(Exception)

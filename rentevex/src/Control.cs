@@ -1835,7 +1835,10 @@ namespace rentevex
 		{
 			filename = ImageFromSkin(filename);
 			FileStream fs = new FileStream(filename,FileMode.Open,FileAccess.Read);
-			Image returnImage = Image.FromStream(fs);
+			// GDI+ reads the stream for as long as the image lives, so it is given a copy that stays open
+			MemoryStream ms = new MemoryStream();
+			fs.CopyTo(ms);
+			Image returnImage = Image.FromStream(ms);
 			fs.Close();
 			return returnImage;
 		}

@@ -560,9 +560,8 @@ namespace rentevex
 
 		private void radioButton2_CheckedChanged(object sender, System.EventArgs e)
 		{
-			// The template is used without a null check, unlike the import-type radios above.
 			ImportTemplate it=(ImportTemplate)comboBox8.SelectedItem;
-			if(radioButton2.Checked)
+			if(radioButton2.Checked && it!=null)
 				it.SetFolderItem("item");
 		}
 
@@ -637,14 +636,14 @@ namespace rentevex
 		private void radioButton3_CheckedChanged(object sender, System.EventArgs e)
 		{
 			ImportTemplate it=(ImportTemplate)comboBox8.SelectedItem;
-			if(radioButton3.Checked)
+			if(radioButton3.Checked && it!=null)
 				it.SetFolderItem("container");
 		}
 
 		private void radioButton6_CheckedChanged(object sender, System.EventArgs e)
 		{
 			ImportTemplate it=(ImportTemplate)comboBox8.SelectedItem;
-			if(radioButton6.Checked)
+			if(radioButton6.Checked && it!=null)
 				it.SetFolderItem("ignore");
 		}
 

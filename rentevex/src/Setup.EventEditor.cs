@@ -242,21 +242,25 @@ namespace rentevex
 			{
 				// ShowDialog blocks here until the import thread closes the status dialog.
 				Thread ct = new Thread(StartImport);
-				ct.Start();
+				ct.Start(new object[] { comboBox7.SelectedItem, comboBox8.SelectedItem });
 				importStatus.ShowDialog();
 			}
 		}
 
-		private void StartImport()
+		/// <summary>
+		/// selection holds the database and the template selected on the UI thread when the import was started.
+		/// </summary>
+		private void StartImport(object selection)
 		{
-			if (comboBox7.SelectedItem != null)
+			object[] selected = (object[])selection;
+			if (selected[0] != null)
 			{
-				string name = (string)comboBox7.SelectedItem;
+				string name = (string)selected[0];
 				CategoryObject co = control.GetDatabase(name);
 
-				if (comboBox8.SelectedItem != null)
+				if (selected[1] != null)
 				{
-					ImportTemplate it = (ImportTemplate)comboBox8.SelectedItem;
+					ImportTemplate it = (ImportTemplate)selected[1];
 
 					// This runs on a worker thread while importStatus is shown modally on the UI
 					// thread. When the template says so, the existing category contents are

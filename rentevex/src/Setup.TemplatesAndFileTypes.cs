@@ -618,17 +618,17 @@ namespace rentevex
 			{
 				// The refresh runs on a worker thread so that the modal importStatus dialog can be
 				// shown from here while it works.
-				System.Threading.Thread t = new System.Threading.Thread(new System.Threading.ThreadStart(startDBRefresh));
-				t.Start();
+				System.Threading.Thread t = new System.Threading.Thread(new System.Threading.ParameterizedThreadStart(startDBRefresh));
+				t.Start(listBox6.SelectedItem);
 				importStatus.ShowDialog();
 			}
 		}
-		private void startDBRefresh()
+		private void startDBRefresh(object selected)
 		{
-			// This runs on the worker thread and reads listBox6 and calls refreshPanel from there.
-			CategoryObject co=control.GetDatabase((string)listBox6.SelectedItem);
+			// This runs on the worker thread; the database name is read and the panel redrawn on the UI thread.
+			CategoryObject co=control.GetDatabase((string)selected);
 			control.RefreshDB(co);
-			refreshPanel();
+			Invoke(new MethodInvoker(refreshPanel));
 			// Only an import enables the close button itself; a reload or an unchanged database does not.
 			importStatus.EnableClose();
 		}

@@ -855,9 +855,15 @@ namespace rentevex
 			// Create the format
 			System.IO.FileStream s = System.IO.File.Create(datfilename);
 			BinaryFormatter bf = new BinaryFormatter();
-			// Store the whole object
-			bf.Serialize(s , this);
-			s.Close();
+			// Store the whole object; the file is closed also when that throws
+			try
+			{
+				bf.Serialize(s , this);
+			}
+			finally
+			{
+				s.Close();
+			}
 		}
 
 		public static CategoryObject deserializeFromBinary(string datfilename)

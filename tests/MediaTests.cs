@@ -85,6 +85,20 @@ namespace Tests
 			Write(path, Cat(Latin1("ID3\u0003\0\0"), new byte[] { (byte)(n >> 21 & 127), (byte)(n >> 14 & 127), (byte)(n >> 7 & 127), (byte)(n & 127) }, body, Audio()));
 		}
 
+		static byte[] Synchsafe(int n) { return new byte[] { (byte)(n >> 21 & 127), (byte)(n >> 14 & 127), (byte)(n >> 7 & 127), (byte)(n & 127) }; }
+
+		static byte[] Frame24(string id, byte[] data) { return Cat(Encoding.ASCII.GetBytes(id), Synchsafe(data.Length), new byte[] { 0, 0 }, data); }
+
+		static byte[] Utf16(Encoding e, string s) { return Cat(new byte[] { 1 }, e.GetPreamble(), e.GetBytes(s)); }
+
+		/// <summary>An MP3 with an ID3v2.4 tag: a comment over 127 bytes first, then UTF-16 title and artist with their byte order marks.</summary>
+		static void Mp3V24(string path)
+		{
+			byte[] body = Cat(Frame24("COMM", Cat(Latin1("\0eng\0"), new byte[200])), Frame24("TIT2", Utf16(Encoding.BigEndianUnicode, "Second")),
+				Frame24("TPE1", Utf16(Encoding.Unicode, "Delta")), new byte[32]);
+			Write(path, Cat(Latin1("ID3\u0004\0\0"), Synchsafe(body.Length), body, Audio()));
+		}
+
 		/// <summary>An MP3 with only an ID3v1 tag (track 3, genre 8).</summary>
 		static void Mp3V1(string path, string title, string artist, string album, string year)
 		{
@@ -172,7 +186,8 @@ namespace Tests
 			string root = Path.Combine(Media, "import");
 			Mp3V2(root + "/music/Alpha/First/01 one.mp3");
 			Mp3V1(root + "/music/Beta/Old/track.mp3", "Old Song", "Beta Group", "Old Times", "1999");
-			Flac(root + "/music/Gamma/Live/song.flac", "TITLE=Live Song", "ARTIST=Gamma", "ALBUM=Live", "GENRE=Blues", "TRACKNUMBER=2");
+			Mp3V24(root + "/music/Delta/Fourth/02 two.mp3");
+			Flac(root + "/music/Gamma/Live/song.flac", "TITLE=Live Song", "ALBUMARTIST=Gamma Fans", "ARTIST=Gamma", "ALBUM=Live", "GENRE=Blues", "TRACKNUMBER=2");
 			Write(root + "/pictures/Holiday/beach.png", Image(Color.Blue, 60, 40));
 			Write(root + "/movies/Action/Zulu Dawn/zulu.avi", Audio());
 			Write(root + "/movies/Action/Zulu Dawn/cover.png", Image(Color.Yellow, 30, 40));
@@ -205,8 +220,11 @@ namespace Tests
 				Assert.Equal("Jazz", old.SelectSingleNode("information/genre").InnerText);
 				Assert.Equal("1999", old.SelectSingleNode("information/year").InnerText);
 				XmlNode live = music.SelectSingleNode("//item[parameter='" + root + "/music/Gamma/Live']");
-				Assert.Equal(new string[] { "Live Song", "2", "Blues" }, new string[] { live.SelectSingleNode("subitems/item/display").InnerText,
-					live.SelectSingleNode("subitems/item/information/tracknumber").InnerText, live.SelectSingleNode("information/genre").InnerText });
+				Assert.Equal(new string[] { "Live Song", "2", "Blues", "Gamma" }, new string[] { live.SelectSingleNode("subitems/item/display").InnerText,
+					live.SelectSingleNode("subitems/item/information/tracknumber").InnerText, live.SelectSingleNode("information/genre").InnerText,
+					live.SelectSingleNode("subitems/item/information/artist").InnerText });
+				XmlNode fourth = music.SelectSingleNode("//item[parameter='" + root + "/music/Delta/Fourth']/subitems/item");
+				Assert.Equal(new string[] { "Second", "Delta" }, new string[] { fourth.SelectSingleNode("display").InnerText, fourth.SelectSingleNode("information/artist").InnerText });
 
 				Assert.Equal("60 x 40", Load(dbs + "pictures.xml").SelectSingleNode("//item[display='beach']/information/dimensions").InnerText);
 

@@ -16,6 +16,7 @@ namespace Tests
 		static readonly Point LightTheme = new Point(335, 108), Username = new Point(430, 145);
 		static readonly Point CheckUpdates = new Point(265, 68), FirstItem = new Point(270, 114), Download = new Point(245, 525);
 		static readonly Point Install = new Point(459, 525), StatusClose = new Point(671, 427);
+		static readonly Point DatabasesPage = new Point(80, 103), ImportTab = new Point(338, 63), CustomImport = new Point(509, 352), FolderIsAnItem = new Point(219, 396);
 		static readonly Rectangle UpdateIcons = new Rectangle(230, 90, 30, 40);
 
 		[DllImport("libX11.so.6")] static extern IntPtr XOpenDisplay(IntPtr name);
@@ -74,6 +75,12 @@ namespace Tests
 				return CountPixels(b, UpdateIcons, color) > 0;
 		}
 
+		static bool Checked(ProgramRun run, Point radio)
+		{
+			using (Bitmap b = run.Screenshot())
+				return b.GetPixel(radio.X, radio.Y).ToArgb() == Color.Black.ToArgb();
+		}
+
 		/// <summary>A click on a page that was just shown can go to the page tree that still holds the mouse: click again until it took.</summary>
 		static void ClickUntil(ProgramRun run, Point p, Func<bool> done)
 		{
@@ -102,6 +109,12 @@ namespace Tests
 				run.Click(Username);
 				run.Key("q");
 				run.Key("v");
+				// with no import template chosen, the custom import's folder choice still takes a click
+				run.Click(DatabasesPage);
+				run.Click(ImportTab);
+				ClickUntil(run, CustomImport, delegate { return Checked(run, CustomImport); });
+				ClickUntil(run, FolderIsAnItem, delegate { return Checked(run, FolderIsAnItem); });
+				Assert.DoesNotContain("NullReferenceException", run.Output);
 				CloseWindow("Setup");
 				Assert.True(ProgramRun.WaitFor(delegate { return File.ReadAllText(settings).Contains("<username>qv</username>"); }, 10), "closing saves the settings");
 				saved = File.ReadAllText(settings);

@@ -334,7 +334,7 @@ public class AudioFile
     // so a key is not found inside a longer one (ARTIST= inside ALBUMARTIST=).
     private static int IndexOfKey(string data, string key)
     {
-        int index = data.IndexOf("\0" + key);
+        int index = data.IndexOf("\0" + key, StringComparison.Ordinal);
         return index == -1 ? -1 : index + 1;
     }
 

@@ -159,6 +159,12 @@ namespace Tests
 					Assert.Empty(Send(s, "pocketpc:file:default:missing.png"));
 					Assert.Equal("skin file", Encoding.ASCII.GetString(Send(s, "pocketpc:file:default:a.txt")));
 				}
+				// two clients connected one right after the other are each served on their own connection
+				using (TcpClient first = new TcpClient(Address, 8000))
+				using (TcpClient second = new TcpClient(Address, 8000))
+				{
+					Assert.Equal("skin file", Encoding.ASCII.GetString(Send(first.GetStream(), "pc:file:" + run.dir + "/pocketpc/skins/default/a.txt")));
+				}
 				using (TcpClient client = new TcpClient(Address, 8000))
 				{
 					NetworkStream s = client.GetStream();

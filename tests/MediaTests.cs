@@ -82,7 +82,7 @@ namespace Tests
 				Frame("TALB", Text("First Light"), false), Frame("TRCK", Text("1"), false), Frame("TCON", Text("(17)"), false),
 				Frame("APIC", Cat(Latin1("\0image/png\0\u0003\0"), Image(Color.Red, 20, 20)), false), new byte[32]);
 			int n = body.Length;
-			Write(path, Cat(Latin1("ID3\u0003\0\0"), new byte[] { (byte)(n >> 21 & 127), (byte)(n >> 14 & 127), (byte)(n >> 7 & 127), (byte)(n & 127) }, body, Audio()));
+			Write(path, Cat(Latin1("ID3\u0003\0\0"), Synchsafe(n), body, Audio()));
 		}
 
 		static byte[] Synchsafe(int n) { return new byte[] { (byte)(n >> 21 & 127), (byte)(n >> 14 & 127), (byte)(n >> 7 & 127), (byte)(n & 127) }; }
